@@ -1,0 +1,229 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using HarmonyLib;
+using TMPro;
+using UnityEngine;
+using static Elrivia.Campfire.CampfireUi;
+
+namespace Elrivia.Campfire;
+
+// The character screen in place of Valheim's select panel: a card per character, Play, New, Manage.
+internal static class CharScreen
+{
+    static GameObject _root;
+    static RectTransform _main;
+    static TextMeshProUGUI _toast;
+    static string _sel, _pending;
+    static float _toastUntil;
+
+    internal static Transform Root => _root.transform;
+    internal static bool Visible => _root != null && _root.activeSelf;
+
+    internal static void Show()
+    {
+        var f = FejdStartup.instance;
+        if (_root == null)
+        {
+            // Under Valheim's menu, so a scene change destroys it with the menu.
+            _root = RootCanvas(f.transform, "campfire", 10).gameObject;
+            _main = Node(Root, "main");
+            _toast = Text(Root, "", "lore", 15, White, 40, 720, 600, 30, TextAlignmentOptions.Left);
+            _sel = Plugin.LastCharacter.Value;
+        }
+        f.m_selectCharacterPanel.SetActive(false);
+        _root.SetActive(true);
+        Paint();
+        Party.Rebuild();
+    }
+
+    // Those named in Order first, in its order, the rest after (IndexOf's -1 is uint's largest).
+    internal static List<PlayerProfile> Ordered()
+    {
+        var order = Plugin.Order.Value.Split(',').Select(s => s.Trim()).ToList();
+        return SaveSystem.GetAllPlayerProfiles().OrderBy(p => (uint)order.IndexOf(p.GetFilename())).ToList();
+    }
+
+    static void Paint()
+    {
+        Clear(_main);
+        _main.gameObject.SetActive(true);
+        var list = Ordered();
+        var picked = list.FirstOrDefault(p => p.GetFilename() == _sel) ?? list.FirstOrDefault();
+        _sel = picked?.GetFilename();
+        Text(_main, picked?.GetName() ?? "", "title", 34, White, 40, 30, 360, 44, TextAlignmentOptions.Left);
+        for (int i = 0; i < list.Count; i++)
+        {
+            int idx = i;
+            string file = list[i].GetFilename();
+            var card = Box(_main, file, C("raised"), file == _sel ? C("line2") : LineSoft, 10);
+            Place(card.rectTransform, 40, 90 + i * 64, 360, 56);
+            On(card, () => Pick(file));
+            Text(card.transform, list[i].GetName(), "title", 19, White, 14, 0, 220, 56, TextAlignmentOptions.Left);
+            Secondary(card.transform, "Up", 246, 13, 50, 30, () => Move(idx, -1), i > 0, 12);
+            Secondary(card.transform, "Down", 300, 13, 50, 30, () => Move(idx, 1), i < list.Count - 1, 12);
+        }
+        var row = Place(Node(_main, "buttons"), 40, 100 + list.Count * 64, 360, 34);
+        Acts(row, 0, 360, false, ("Play", Play, _sel != null), ("New", New, true), ("Manage", Manage, true));
+    }
+
+    static void Pick(string file)
+    {
+        _sel = file;
+        Paint();
+    }
+
+    static void Move(int i, int by)
+    {
+        var files = Ordered().Select(p => p.GetFilename()).ToList();
+        (files[i], files[i + by]) = (files[i + by], files[i]);
+        Plugin.Order.Value = string.Join(",", files);
+        Show();
+    }
+
+    static void Play()
+    {
+        FejdStartup.instance.SelectProfile(_sel);
+        Plugin.LastCharacter.Value = _sel;
+        _root.SetActive(false);
+        FejdStartup.instance.OnCharacterStart();
+    }
+
+    static void New()
+    {
+        _main.gameObject.SetActive(false);
+        NewCharView.Open();
+    }
+
+    static void Manage()
+    {
+        _main.gameObject.SetActive(false);
+        SavesView.Open(false);
+    }
+
+    internal static void Unload()
+    {
+        if (_root != null) UnityEngine.Object.Destroy(_root);
+        Party.Clear();
+        Fejd.TitleTick();
+    }
+
+    internal static void Tick()
+    {
+        string toast = Interlocked.Exchange(ref _pending, null);
+        if (toast != null) (_toast.text, _toastUntil) = (toast, Time.unscaledTime + 3);
+        _toast.gameObject.SetActive(Time.unscaledTime < _toastUntil);
+        var f = FejdStartup.instance;
+        f.m_camera.position = Party.Where(_sel) - f.m_camera.forward * (Plugin.CamDistance.Value * f.m_previewDistance);
+    }
+
+    // Called from SavesView's worker thread too, so it only leaves the message for Tick.
+    internal static void Toast(string text) => _pending = text;
+
+    internal static void Confirm(string title, string text, string ok, Action action) => Dialog(title, text, ok, null, action);
+
+    // Acts only once the typed text equals name.
+    internal static void ConfirmByName(string title, string text, string name, Action action) =>
+        Dialog(title, text + " Type " + name + " to confirm.", title, name, action);
+
+    static void Dialog(string title, string text, string ok, string name, Action action)
+    {
+        var (win, typed) = Ask(Root, title, text, name == null ? null : "", null);
+        win.Buttons("Cancel", ok, () =>
+        {
+            if (typed != null && typed.text != name) return;
+            UnityEngine.Object.Destroy(win.Root);
+            action();
+        }, true, null, null);
+    }
+
+    // Valheim's own new-character widgets would stand over the view while it is up.
+    internal static void HideForeign(bool hide = true)
+    {
+        var panel = FejdStartup.instance.m_newCharacterPanel.transform;
+        for (int i = 0; i < panel.childCount; i++) panel.GetChild(i).gameObject.SetActive(!hide);
+    }
+}
+
+// The first four characters in list order, standing at Slots around Valheim's character spot.
+internal static class Party
+{
+    static readonly Dictionary<string, GameObject> _placed = new();
+
+    internal static void Rebuild()
+    {
+        Clear();
+        var f = FejdStartup.instance;
+        var list = CharScreen.Ordered();
+        string[] slots = Plugin.Slots.Value.Split(';');
+        for (int i = 0; i < Math.Min(4, Math.Min(list.Count, slots.Length)); i++)
+        {
+            float[] xz = slots[i].Split(',').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
+            _placed[list[i].GetFilename()] = f.MakePreview(list[i], f.m_characterSpot.position + f.m_camera.right * xz[0] + f.m_camera.forward * xz[1]);
+        }
+    }
+
+    internal static void Clear()
+    {
+        foreach (var g in _placed.Values) UnityEngine.Object.Destroy(g);
+        _placed.Clear();
+    }
+
+    // Where the character stands, or Valheim's character spot when it is not at the fire.
+    internal static Vector3 Where(string file) => file != null && _placed.TryGetValue(file, out var g) && g != null
+        ? g.transform.position : FejdStartup.instance.m_characterSpot.position;
+}
+
+// Valheim's main-menu side.
+[HarmonyPatch(typeof(FejdStartup), nameof(FejdStartup.ShowCharacterSelection))]
+internal static class Fejd
+{
+    // Whenever Valheim shows its select panel, the character screen shows instead if there is a character.
+    static void Postfix()
+    {
+        if (SaveSystem.GetAllPlayerProfiles().Count > 0) CharScreen.Show();
+    }
+
+    internal static void TitleTick()
+    {
+        if (FejdStartup.instance != null) FejdStartup.instance.m_menuTitle.SetActive(!CharScreen.Visible);
+    }
+}
+
+// Over Valheim's own new-character panel; Valheim checks the name and makes the character.
+internal static class NewCharView
+{
+    static Window _win;
+
+    internal static bool Visible => _win != null && _win.Shown;
+
+    internal static void Open()
+    {
+        var f = FejdStartup.instance;
+        f.OnNewCharacter();
+        (_win, var name) = Ask(CharScreen.Root, "New character", "Name", "", f.OnNewCharacterCancel);
+        _win.Buttons("Cancel", "Create", () =>
+        {
+            f.m_newCharacterName.text = name.text;
+            f.OnNewCharacterDone();
+        }, true, null, null);
+    }
+
+    internal static void Hide()
+    {
+        if (_win == null) return;
+        UnityEngine.Object.Destroy(_win.Root);
+        _win = null;
+        CharScreen.HideForeign(false);
+    }
+
+    // Valheim's panel closed, made or cancelled: back to the character screen.
+    internal static void Tick()
+    {
+        if (FejdStartup.instance.m_newCharacterPanel.activeSelf) return;
+        Hide();
+        CharScreen.Show();
+    }
+}

@@ -1,0 +1,199 @@
+// Stand-in for the Unity engine; nothing is drawn. Loop is the player loop, input device and renderer.
+using System.Collections.Concurrent;
+using System.Reflection;
+using TMPro;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace UnityEngine;
+
+public class Object
+{
+    internal bool dead;
+    public string name;
+    public static bool operator ==(Object a, Object b) => a is null || a.dead ? b is null || b.dead : ReferenceEquals(a, b);
+    public static bool operator !=(Object a, Object b) => !(a == b);
+    public static void Destroy(Object o) { if (o != null) o.Kill(); } // at once, not at the frame's end
+    public static void DontDestroyOnLoad(GameObject o) => o.keep = true;
+    internal virtual void Kill() => dead = true;
+}
+
+public class GameObject : Object
+{
+    internal static readonly List<GameObject> Roots = new();
+    internal readonly List<Component> parts = new();
+    internal bool keep;
+    public bool activeSelf { get; private set; } = true;
+    public Transform transform { get; }
+    public GameObject(string name) { this.name = name; transform = AddComponent<RectTransform>(); Roots.Add(this); }
+    public void SetActive(bool on) => activeSelf = on;
+    public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+    public Component AddComponent(Type t)
+    {
+        var c = (Component)Activator.CreateInstance(t);
+        c.gameObject = this;
+        parts.Add(c);
+        (c as MonoBehaviour)?.Call("Awake");
+        return c;
+    }
+    public T GetComponent<T>() => parts.OfType<T>().FirstOrDefault();
+    internal override void Kill()
+    {
+        foreach (var c in transform.children.ToList()) c.gameObject.Kill();
+        transform.SetParent(null);
+        Roots.Remove(this);
+        parts.ForEach(c => c.Kill());
+        base.Kill();
+    }
+}
+
+public class Component : Object
+{
+    public GameObject gameObject { get; internal set; }
+    public Transform transform => gameObject.transform;
+    public T GetComponent<T>() => gameObject.GetComponent<T>();
+    internal override void Kill() { (this as MonoBehaviour)?.Call("OnDestroy"); base.Kill(); }
+}
+
+public class Transform : Component
+{
+    internal readonly List<Transform> children = new();
+    Transform _parent;
+    public Vector3 position, localEulerAngles;
+    public Vector3 forward => new(0, 0, 1); // nothing turns: the camera looks along +z
+    public Vector3 right => new(1, 0, 0);
+    public int childCount => children.Count;
+    public Transform GetChild(int i) => children[i];
+    public void SetParent(Transform p, bool worldPositionStays = true)
+    {
+        if (_parent == null) GameObject.Roots.Remove(gameObject); else _parent.children.Remove(this);
+        if ((_parent = p) == null) GameObject.Roots.Add(gameObject); else p.children.Add(this);
+    }
+}
+
+public class RectTransform : Transform { public Vector2 anchorMin, anchorMax, pivot, anchoredPosition, sizeDelta; }
+public class MonoBehaviour : Component
+{
+    internal void Call(string m) => GetType().GetMethod(m, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(this, null);
+}
+public class Canvas : Component { public int sortingOrder; }
+public class Texture2D(int width, int height) : Object;
+public class Sprite : Object
+{
+    public Texture2D texture { get; private init; }
+    public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new() { texture = texture };
+}
+public record struct Rect(float x, float y, float width, float height);
+public record struct Vector2(float x, float y);
+public record struct Vector3(float x, float y, float z)
+{
+    public static Vector3 operator +(Vector3 a, Vector3 b) => new(a.x + b.x, a.y + b.y, a.z + b.z);
+    public static Vector3 operator -(Vector3 a, Vector3 b) => a + b * -1;
+    public static Vector3 operator *(Vector3 a, float k) => new(a.x * k, a.y * k, a.z * k);
+}
+public record struct Color(float r, float g, float b, float a = 1);
+public enum KeyCode { None, R, LeftControl, RightControl }
+
+public static class Input // keys that Loop.Press puts down stay held for one frame
+{
+    internal static readonly HashSet<KeyCode> held = new();
+    public static bool GetKey(KeyCode k) => held.Contains(k);
+    public static bool GetKeyDown(KeyCode k) => held.Contains(k);
+}
+
+public static class Time { public static float unscaledTime { get; internal set; } }
+
+public static class Application
+{
+    public static string persistentDataPath { get; set; }
+    public static void OpenURL(string url) => Console.WriteLine("open " + url);
+}
+
+public static class PlayerPrefs // DATA/prefs.txt, a key=value line each
+{
+    static string Path => System.IO.Path.Combine(Application.persistentDataPath, "prefs.txt");
+    static Dictionary<string, string> Read() => File.Exists(Path) ? File.ReadAllLines(Path).Select(l => l.Split('=', 2)).ToDictionary(p => p[0], p => p[1]) : new();
+    public static string GetString(string key, string defaultValue) => Read().GetValueOrDefault(key, defaultValue);
+    public static void SetString(string key, string value) => File.WriteAllLines(Path, Read().Where(p => p.Key != key).Select(p => p.Key + "=" + p.Value).Append(key + "=" + value));
+}
+
+public class AsyncOperation
+{
+    public float progress { get; internal set; }
+    public bool isDone => progress >= 1;
+    public event Action<AsyncOperation> completed;
+    internal void Done() => completed?.Invoke(this);
+}
+
+public static class Loop
+{
+    sealed class MainThread : SynchronizationContext // background completions come back here, as in Unity
+    {
+        internal readonly BlockingCollection<(SendOrPostCallback d, object s)> queue = new();
+        internal int pending;
+        public override void Post(SendOrPostCallback d, object s) => queue.Add((d, s));
+        public override void OperationStarted() => Interlocked.Increment(ref pending);
+        public override void OperationCompleted() => Interlocked.Decrement(ref pending);
+    }
+    static readonly MainThread main = new();
+
+    // One input, one frame, then each background completion with a frame after it.
+    public static void Step(Action input = null)
+    {
+        SynchronizationContext.SetSynchronizationContext(main);
+        input?.Invoke();
+        for (Frame(); Volatile.Read(ref main.pending) > 0 || main.queue.Count > 0; Frame())
+        {
+            var (d, s) = main.queue.Take();
+            d(s);
+        }
+    }
+
+    static void Frame()
+    {
+        foreach (var m in All<MonoBehaviour>())
+            try { if (!m.dead) m.Call("Update"); } catch (Exception e) { Console.Error.WriteLine(e.InnerException); }
+        Time.unscaledTime += 1 / 60f;
+        Input.held.Clear();
+        foreach (var op in SceneManager.loading.ToList()) // a scene loads in eight frames, then all but the kept objects go
+            if ((op.progress += 0.125f) >= 1)
+            {
+                SceneManager.loading.Remove(op);
+                GameObject.Roots.Where(g => !g.keep).ToList().ForEach(Object.Destroy);
+                op.Done();
+            }
+    }
+
+    // Active objects' components in drawing order.
+    static List<T> All<T>() => GameObject.Roots.SelectMany(Walk<T>).ToList();
+    static IEnumerable<T> Walk<T>(GameObject g) => g.activeSelf ? g.parts.OfType<T>().Concat(g.transform.children.SelectMany(c => Walk<T>(c.gameObject))) : [];
+    static TMP_Text Label(Button b) => Walk<TMP_Text>(b.gameObject).FirstOrDefault();
+
+    // [button], <input field>, text; a text in the world with where it stands.
+    public static List<string> Screen()
+    {
+        var labels = All<Button>().Select(Label).ToHashSet();
+        return All<Component>().Select(c => c switch
+        {
+            Button b => "[" + Label(b)?.text + "]" + (b.interactable ? "" : " (off)"),
+            TMP_InputField f => "<" + f.text + ">",
+            TextMeshPro w => $"{w.text} @ {w.transform.position.x:0.0},{w.transform.position.z:0.0}",
+            TMP_Text t when !labels.Contains(t) => t.text,
+            _ => "",
+        }).Where(l => l != "").ToList();
+    }
+
+    // The topmost button with this label, or the n-th printed for "label #n".
+    public static bool Click(string label)
+    {
+        int at = label.LastIndexOf(" #"), n = 0;
+        if (at > 0 && int.TryParse(label[(at + 2)..], out n)) label = label[..at];
+        var hits = All<Button>().Where(b => b.interactable && Label(b)?.text == label).ToList();
+        var hit = n > 0 ? hits.ElementAtOrDefault(n - 1) : hits.LastOrDefault();
+        hit?.onClick.calls();
+        return hit is not null;
+    }
+
+    public static void Type(string text) => All<TMP_InputField>().Last().text = text;
+    public static void Press(params KeyCode[] keys) => Input.held.UnionWith(keys);
+}

@@ -1,0 +1,223 @@
+// Stand-in for Valheim: its main menu as plain panels, profiles, saves as real files in the data folder,
+// and a server join. Settings: VALHEIM_CLOUD_BYTES, the Steam cloud's capacity (0: no cloud storage);
+// VALHEIM_SERVER_PASSWORD, the server's password ("ember" when unset).
+using System.Runtime.CompilerServices;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using static FileHelpers;
+
+public class FejdStartup : MonoBehaviour
+{
+    public static FejdStartup instance;
+    public GameObject m_menuTitle, m_selectCharacterPanel, m_newCharacterPanel, m_startGamePanel, m_passwordDialog;
+    public TMP_InputField m_newCharacterName, m_serverAddress, m_passwordInput;
+    public Transform m_camera = new GameObject("camera").transform, m_characterSpot = new GameObject("spot").transform;
+    public float m_previewDistance = 4;
+    public string m_joinAddress;
+    public bool m_connected;
+    TMP_Text m_selected, m_message;
+    static PlayerProfile s_profile;
+
+    void Awake()
+    {
+        instance = this;
+        SaveSystem.ForceRefreshCache();
+        m_characterSpot.position = new Vector3(0, 0, 5);
+        m_menuTitle = Label(transform, "VALHEIM").gameObject;
+        m_selected = Label((m_selectCharacterPanel = Panel(("Start", OnCharacterStart), ("New", OnNewCharacter))).transform, "");
+        m_newCharacterName = Field(m_newCharacterPanel = Panel(("Create", OnNewCharacterDone), ("Cancel", OnNewCharacterCancel)));
+        m_serverAddress = Field(m_startGamePanel = Panel(("Start world", () => LoadWorld("In the world")), ("Join", OnJoin)));
+        m_passwordInput = Field(m_passwordDialog = Panel(("OK", OnPasswordEnter), ("Cancel", OnPasswordCancel)));
+        m_message = Label(transform, "");
+        ShowCharacterSelection();
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void ShowCharacterSelection()
+    {
+        var all = SaveSystem.GetAllPlayerProfiles();
+        if (!all.Contains(s_profile)) s_profile = all.FirstOrDefault();
+        m_selected.text = s_profile?.GetName() ?? "No characters";
+        Show(m_selectCharacterPanel);
+    }
+
+    public void SelectProfile(string filename) => s_profile = SaveSystem.GetAllPlayerProfiles().First(p => p.GetFilename() == filename);
+
+    public void OnCharacterStart()
+    {
+        if (s_profile != null) Show(m_startGamePanel);
+    }
+
+    public void OnNewCharacter()
+    {
+        m_newCharacterName.text = "";
+        Show(m_newCharacterPanel);
+    }
+
+    public void OnNewCharacterDone()
+    {
+        string name = m_newCharacterName.text.Trim(), path = Path.Combine(SaveSystem.Dir("Characters", FileSource.Local), name.ToLowerInvariant() + ".fch");
+        m_message.text = "That name can't be used";
+        if (name.Length < 3 || !name.All(char.IsLetter) || File.Exists(path)) return;
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        File.WriteAllText(path, name);
+        SaveSystem.ForceRefreshCache();
+        (s_profile, m_message.text) = (new PlayerProfile(name.ToLowerInvariant(), name), "");
+        ShowCharacterSelection();
+    }
+
+    public void OnNewCharacterCancel() => ShowCharacterSelection();
+
+    public void OnJoin()
+    {
+        (m_joinAddress, m_connected, m_passwordInput.text) = (m_serverAddress.text, false, "");
+        m_passwordDialog.SetActive(true);
+    }
+
+    public void OnPasswordEnter()
+    {
+        m_passwordDialog.SetActive(false);
+        m_connected = m_passwordInput.text == (Environment.GetEnvironmentVariable("VALHEIM_SERVER_PASSWORD") ?? "ember");
+        if (m_connected) LoadWorld("Connected to " + m_joinAddress);
+        else m_message.text = "Incorrect password";
+    }
+
+    public void OnPasswordCancel() => m_passwordDialog.SetActive(false);
+
+    // The character's model: its name where it stands.
+    public GameObject MakePreview(PlayerProfile profile, Vector3 at)
+    {
+        var preview = new GameObject("preview");
+        preview.transform.position = at;
+        preview.AddComponent<TextMeshPro>().text = profile.GetName();
+        return preview;
+    }
+
+    void LoadWorld(string where)
+    {
+        string who = s_profile.GetName();
+        SceneManager.LoadSceneAsync("main").completed += _ => Label(null, where + " as " + who);
+    }
+
+    void Show(GameObject panel)
+    {
+        foreach (var p in new[] { m_selectCharacterPanel, m_newCharacterPanel, m_startGamePanel }) p.SetActive(p == panel);
+    }
+
+    GameObject Panel(params (string label, Action onClick)[] buttons)
+    {
+        var panel = Label(transform, "").gameObject;
+        panel.SetActive(false);
+        foreach (var b in buttons) Label(panel.transform, b.label).gameObject.AddComponent<Button>().onClick.AddListener(b.onClick);
+        return panel;
+    }
+
+    static TMP_InputField Field(GameObject panel) => Label(panel.transform, "").gameObject.AddComponent<TMP_InputField>();
+
+    static TMP_Text Label(Transform parent, string text)
+    {
+        var t = new GameObject("text").AddComponent<TextMeshProUGUI>();
+        t.transform.SetParent(parent);
+        t.text = text;
+        return t;
+    }
+}
+
+public record PlayerProfile(string filename, string name)
+{
+    public string GetFilename() => filename;
+    public string GetName() => name;
+}
+
+public enum SaveDataType { World, Character }
+
+public static class FileHelpers
+{
+    public enum FileSource { Local, Steam }
+    static ulong Capacity => ulong.TryParse(Environment.GetEnvironmentVariable("VALHEIM_CLOUD_BYTES"), out var c) ? c : 100 << 20;
+    public static bool CloudStorageSupportedAndEnabled => Capacity > 0;
+    public static ulong GetTotalCloudCapacity() => Capacity;
+    public static ulong GetTotalCloudUsage() => Enum.GetValues<SaveDataType>().SelectMany(SaveSystem.GetSavesByType).SelectMany(s => s.AllFiles)
+        .Where(f => FileSourceHelper.IsCloud(f.m_source)).Aggregate(0UL, (sum, f) => sum + f.Size);
+}
+
+public static class FileSourceHelper
+{
+    public static bool IsCloud(FileSource source) => source == FileSource.Steam;
+    public static bool IsNotCloud(FileSource source) => !IsCloud(source);
+}
+
+public class SaveFile(FileSource source, string[] paths) // a world's .db and .fwl, or a character's .fch
+{
+    public FileSource m_source = source;
+    public string[] AllPaths => paths;
+    public string Name => Path.GetFileNameWithoutExtension(paths[0]);
+    public ulong Size => (ulong)paths.Sum(p => new FileInfo(p).Length);
+    public DateTime LastModified => paths.Max(File.GetLastWriteTime);
+    public bool IsChunked => false;
+    public string ChunkedDirectory => null;
+}
+
+// The newest primary file, if one is left; the rest are backups (NAME_backup_...) and the same name elsewhere.
+public class SaveWithBackups(string name, SaveFile primary, SaveFile[] backups)
+{
+    public string Name => name;
+    public SaveFile PrimaryFile => primary;
+    public SaveFile[] BackupFiles => backups;
+    public bool IsDeleted => primary == null;
+    public IEnumerable<SaveFile> AllFiles => backups.Append(primary).OfType<SaveFile>();
+    public ulong SizeWithBackups => AllFiles.Aggregate(0UL, (sum, f) => sum + f.Size);
+}
+
+// Saves in DATA/Worlds and DATA/Characters; DATA/cloud holds the same folders for the Steam cloud.
+public static class SaveSystem
+{
+    public enum RestoreBackupResult { Success, Failed }
+    static Dictionary<SaveDataType, SaveWithBackups[]> s_cache;
+
+    internal static string Dir(string kind, FileSource source) => Path.Combine(Application.persistentDataPath, FileSourceHelper.IsCloud(source) ? "cloud" : "", kind);
+    public static void ForceRefreshCache() => s_cache = Enum.GetValues<SaveDataType>().ToDictionary(t => t, Scan);
+    public static IEnumerable<SaveWithBackups> GetSavesByType(SaveDataType type) => s_cache[type];
+    public static List<PlayerProfile> GetAllPlayerProfiles() => GetSavesByType(SaveDataType.Character).Where(s => !s.IsDeleted && !IsCorrupt(s.PrimaryFile))
+        .Select(s => new PlayerProfile(s.Name, File.ReadAllText(s.PrimaryFile.AllPaths[0]))).ToList();
+    public static bool IsCorrupt(SaveFile file) => file.AllPaths.Any(p => new FileInfo(p).Length == 0);
+
+    static SaveWithBackups[] Scan(SaveDataType type) => new[] { FileSource.Local, FileSource.Steam }
+        .SelectMany(s => Directory.Exists(Dir(type + "s", s)) ? Directory.GetFiles(Dir(type + "s", s)).Order()
+            .GroupBy(p => Path.ChangeExtension(p, null)).Select(g => new SaveFile(s, g.ToArray())) : [])
+        .GroupBy(f => f.Name.Split("_backup_")[0]).Select(g =>
+        {
+            var primary = g.Where(f => f.Name == g.Key).MaxBy(f => f.LastModified);
+            return new SaveWithBackups(g.Key, primary, g.Where(f => f != primary).ToArray());
+        }).ToArray();
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static void Delete(SaveFile file) => Array.ForEach(file.AllPaths, File.Delete);
+
+    // The backup's files become the save's own, where the backup is.
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static RestoreBackupResult RestoreBackup(SaveFile backup)
+    {
+        try
+        {
+            foreach (var p in backup.AllPaths) File.Copy(p, Path.Combine(Path.GetDirectoryName(p), backup.Name.Split("_backup_")[0] + Path.GetExtension(p)), true);
+            return RestoreBackupResult.Success;
+        }
+        catch (IOException) { return RestoreBackupResult.Failed; }
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static bool MoveSource(SaveFile file, bool isBackup, FileSource destination, out bool cloudQuotaExceeded)
+    {
+        cloudQuotaExceeded = FileSourceHelper.IsCloud(destination) && GetTotalCloudUsage() + file.Size > GetTotalCloudCapacity();
+        foreach (var p in cloudQuotaExceeded ? [] : file.AllPaths)
+        {
+            string dir = Dir(Path.GetFileName(Path.GetDirectoryName(p)), destination);
+            Directory.CreateDirectory(dir);
+            File.Move(p, Path.Combine(dir, Path.GetFileName(p)));
+        }
+        return !cloudQuotaExceeded;
+    }
+}
