@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -14,7 +12,6 @@ internal static class CampfireUi
         ["raised"] = new(0.15f, 0.13f, 0.11f), ["accent"] = new(0.86f, 0.52f, 0.2f), ["line2"] = new(0.55f, 0.42f, 0.25f),
         ["mute"] = new(0.64f, 0.6f, 0.54f), ["dim"] = new(0.46f, 0.43f, 0.39f),
     };
-    static readonly Dictionary<string, TMP_FontAsset> Fonts = new(); // by role; the assets are missing, so blank ones
     internal static readonly Color LineSoft = new(1, 1, 1, 0.08f), NoColor = new(0, 0, 0, 0), White = new(1, 1, 1);
 
     internal static Color C(string name) => Palette[name];
@@ -24,33 +21,30 @@ internal static class CampfireUi
     {
         readonly Action _close;
         readonly TextMeshProUGUI _title;
+        readonly RectTransform _row;
         internal readonly GameObject Root;
-        internal readonly RectTransform Body, Row;
+        internal readonly RectTransform Body;
         internal readonly float BodyW, BodyH;
 
         internal Window(Transform parent, string name, float w, float h, Action onClose)
         {
             var box = Box(parent, name, C("raised"), C("line2"), 12);
-            At(box.rectTransform, 0.5f, 0.5f, 0, 0, w, h);
-            (Root, _close, BodyW, BodyH) = (box.gameObject, onClose, w - 48, h - 124);
+            (Root, _close, BodyW, BodyH) = (At(box.rectTransform, 0.5f, 0.5f, 0, 0, w, h).gameObject, onClose, w - 48, h - 124);
             _title = Text(box.transform, "", "title", 24, White, 24, 18, BodyW, 34, TextAlignmentOptions.Left);
             Body = Place(Node(box.transform, "body"), 24, 64, BodyW, BodyH);
-            Row = Place(Node(box.transform, "buttons"), 24, h - 52, BodyW, 34);
+            _row = Place(Node(box.transform, "buttons"), 24, h - 52, BodyW, 34);
         }
 
         internal bool Shown => Root != null && Root.activeSelf;
-        internal void Show(bool on)
-        {
-            if (Root != null) Root.SetActive(on);
-        }
+        internal void Show(bool on) { if (Root != null) Root.SetActive(on); }
         internal void SetTitle(string title) => _title.text = title;
 
         // Primary, then close, from the right; extra at the left; a null label leaves its button out.
         internal void Buttons(string close, string primary, Action onPrimary, bool primaryOn, string extra, Action onExtra)
         {
-            if (primary != null) Primary(Row, primary, BodyW - 130, 0, 130, 34, onPrimary, primaryOn, 14);
-            if (close != null) Secondary(Row, close, BodyW - (primary == null ? 130 : 268), 0, 130, 34, _close, true, 14);
-            if (extra != null) Secondary(Row, extra, 0, 0, 130, 34, onExtra, true, 14);
+            if (primary != null) Btn(_row, primary, BodyW - 130, 0, 130, 34, onPrimary, primaryOn, 14, C("accent"));
+            if (close != null) Secondary(_row, close, BodyW - (primary == null ? 130 : 268), 0, 130, 34, _close, true, 14);
+            if (extra != null) Secondary(_row, extra, 0, 0, 130, 34, onExtra, true, 14);
         }
     }
 
@@ -58,11 +52,7 @@ internal static class CampfireUi
     internal static (Window, TMP_InputField) Ask(Transform parent, string title, string text, string fieldText, Action onClose)
     {
         Window win = null;
-        win = new Window(parent, "dialog", 460, 250, () =>
-        {
-            UnityEngine.Object.Destroy(win.Root);
-            onClose?.Invoke();
-        });
+        win = new Window(parent, "dialog", 460, 250, () => { UnityEngine.Object.Destroy(win.Root); onClose?.Invoke(); });
         win.SetTitle(title);
         Para(win.Body, text, "lore", 15, White, 0, 0, win.BodyW, 70);
         return (win, fieldText == null ? null : Field(win.Body, 0, 80, win.BodyW, 34, fieldText));
@@ -87,14 +77,13 @@ internal static class CampfireUi
     // Anchored and pivoted at (ax, ay) of the parent.
     internal static RectTransform At(RectTransform rt, float ax, float ay, float x, float y, float w, float h)
     {
-        (rt.anchorMin, rt.anchorMax, rt.pivot) = (new(ax, ay), new(ax, ay), new(ax, ay));
-        (rt.anchoredPosition, rt.sizeDelta) = (new(x, y), new(w, h));
+        (rt.anchorMin, rt.anchorMax, rt.pivot, rt.anchoredPosition, rt.sizeDelta) = (new(ax, ay), new(ax, ay), new(ax, ay), new(x, y), new(w, h));
         return rt;
     }
 
     internal static void Clear(RectTransform rt)
     {
-        for (int i = rt.childCount - 1; i >= 0; i--) UnityEngine.Object.Destroy(rt.GetChild(i).gameObject);
+        foreach (Transform child in rt) UnityEngine.Object.Destroy(child.gameObject);
     }
 
     internal static Image Img(Transform parent, Sprite sprite, Color color, string name)
@@ -115,12 +104,11 @@ internal static class CampfireUi
 
     internal static void On(Image img, Action onClick) => img.gameObject.AddComponent<Button>().onClick.AddListener(() => onClick());
 
-    internal static TextMeshProUGUI Text(Transform parent, string text, string font, float size, Color color,
-        float x, float y, float w, float h, TextAlignmentOptions align)
+    internal static TextMeshProUGUI Text(Transform parent, string text, string font, float size, Color color, float x, float y, float w, float h, TextAlignmentOptions align)
     {
         var t = Place(Node(parent, "text"), x, y, w, h).gameObject.AddComponent<TextMeshProUGUI>();
         (t.text, t.fontSize, t.color, t.alignment) = (text, size, color, align);
-        t.font = Fonts.TryGetValue(font, out var f) ? f : Fonts[font] = new TMP_FontAsset { name = font };
+        t.font = Resources.Load<TMP_FontAsset>("Fonts/" + font); // by role: "title", "lore", "mono"
         return t;
     }
 
@@ -129,15 +117,10 @@ internal static class CampfireUi
 
     internal static TMP_InputField Field(Transform parent, float x, float y, float w, float h, string text)
     {
-        var box = Box(parent, "field", NoColor, C("line2"), 6);
-        Place(box.rectTransform, x, y, w, h);
-        var field = box.gameObject.AddComponent<TMP_InputField>();
+        var field = Place(Box(parent, "field", NoColor, C("line2"), 6).rectTransform, x, y, w, h).gameObject.AddComponent<TMP_InputField>();
         field.text = text;
         return field;
     }
-
-    internal static void Primary(Transform parent, string label, float x, float y, float w, float h, Action onClick, bool on, float size) =>
-        Btn(parent, label, x, y, w, h, onClick, on, size, C("accent"));
 
     internal static void Secondary(Transform parent, string label, float x, float y, float w, float h, Action onClick, bool on, float size) =>
         Btn(parent, label, x, y, w, h, onClick, on, size, C("raised"));
@@ -145,20 +128,16 @@ internal static class CampfireUi
     static void Btn(Transform parent, string label, float x, float y, float w, float h, Action onClick, bool on, float size, Color fill)
     {
         var img = Box(parent, label, fill, LineSoft, 6);
-        Place(img.rectTransform, x, y, w, h);
         On(img, onClick);
         img.GetComponent<Button>().interactable = on;
-        Text(img.transform, label, "lore", size, White, 0, 0, w, h, TextAlignmentOptions.Center);
+        Text(Place(img.rectTransform, x, y, w, h), label, "lore", size, White, 0, 0, w, h, TextAlignmentOptions.Center);
     }
 
     // The picked segment can't be picked again.
     internal static void Seg(RectTransform parent, float x, float y, float w, string[] labels, int picked, Action<int> onPick, float size)
     {
-        for (int i = 0; i < labels.Length; i++)
-        {
-            int idx = i;
-            Secondary(parent, labels[i], x + i * w / labels.Length, y, w / labels.Length, 30, () => onPick(idx), i != picked, size);
-        }
+        foreach (var (label, i) in labels.Select((l, i) => (l, i)))
+            Secondary(parent, label, x + i * w / labels.Length, y, w / labels.Length, 30, () => onPick(i), i != picked, size);
     }
 
     // (label, onClick, interactable) buttons from x, or leftwards from x + w when right is set.

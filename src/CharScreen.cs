@@ -1,8 +1,4 @@
-using System;
-using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
-using System.Threading;
 using HarmonyLib;
 using TMPro;
 using UnityEngine;
@@ -27,7 +23,7 @@ internal static class CharScreen
         var f = FejdStartup.instance;
         if (_root == null)
         {
-            // Under Valheim's menu, so a scene change destroys it with the menu.
+            // Under Valheim's menu, so that a scene change destroys it with the menu.
             _root = RootCanvas(f.transform, "campfire", 10).gameObject;
             _main = Node(Root, "main");
             _toast = Text(Root, "", "lore", 15, White, 40, 720, 600, 30, TextAlignmentOptions.Left);
@@ -35,7 +31,23 @@ internal static class CharScreen
         }
         f.m_selectCharacterPanel.SetActive(false);
         _root.SetActive(true);
-        Paint();
+        _main.gameObject.SetActive(true);
+        Clear(_main);
+        var list = Ordered();
+        _sel = (list.FirstOrDefault(p => p.GetFilename() == _sel) ?? list.FirstOrDefault())?.GetFilename();
+        for (int i = 0; i < list.Count; i++)
+        {
+            int idx = i;
+            string file = list[i].GetFilename();
+            var card = Box(_main, file, C("raised"), file == _sel ? C("line2") : LineSoft, 10);
+            Place(card.rectTransform, 40, 40 + i * 64, 360, 56);
+            On(card, () => { _sel = file; Show(); });
+            card.GetComponent<UnityEngine.UI.Button>().interactable = file != _sel;
+            Text(card.transform, list[i].GetName(), "title", 19, White, 14, 0, 220, 56, TextAlignmentOptions.Left);
+            Secondary(card.transform, "Up", 246, 13, 50, 30, () => Move(idx, -1), i > 0, 12);
+            Secondary(card.transform, "Down", 300, 13, 50, 30, () => Move(idx, 1), i < list.Count - 1, 12);
+        }
+        Acts(Place(Node(_main, "buttons"), 40, 50 + list.Count * 64, 360, 34), 0, 360, false, ("Play", Play, _sel != null), ("New", New, true), ("Manage", Manage, true));
         Party.Rebuild();
     }
 
@@ -44,35 +56,6 @@ internal static class CharScreen
     {
         var order = Plugin.Order.Value.Split(',').Select(s => s.Trim()).ToList();
         return SaveSystem.GetAllPlayerProfiles().OrderBy(p => (uint)order.IndexOf(p.GetFilename())).ToList();
-    }
-
-    static void Paint()
-    {
-        Clear(_main);
-        _main.gameObject.SetActive(true);
-        var list = Ordered();
-        var picked = list.FirstOrDefault(p => p.GetFilename() == _sel) ?? list.FirstOrDefault();
-        _sel = picked?.GetFilename();
-        Text(_main, picked?.GetName() ?? "", "title", 34, White, 40, 30, 360, 44, TextAlignmentOptions.Left);
-        for (int i = 0; i < list.Count; i++)
-        {
-            int idx = i;
-            string file = list[i].GetFilename();
-            var card = Box(_main, file, C("raised"), file == _sel ? C("line2") : LineSoft, 10);
-            Place(card.rectTransform, 40, 90 + i * 64, 360, 56);
-            On(card, () => Pick(file));
-            Text(card.transform, list[i].GetName(), "title", 19, White, 14, 0, 220, 56, TextAlignmentOptions.Left);
-            Secondary(card.transform, "Up", 246, 13, 50, 30, () => Move(idx, -1), i > 0, 12);
-            Secondary(card.transform, "Down", 300, 13, 50, 30, () => Move(idx, 1), i < list.Count - 1, 12);
-        }
-        var row = Place(Node(_main, "buttons"), 40, 100 + list.Count * 64, 360, 34);
-        Acts(row, 0, 360, false, ("Play", Play, _sel != null), ("New", New, true), ("Manage", Manage, true));
-    }
-
-    static void Pick(string file)
-    {
-        _sel = file;
-        Paint();
     }
 
     static void Move(int i, int by)
@@ -85,8 +68,7 @@ internal static class CharScreen
 
     static void Play()
     {
-        FejdStartup.instance.SelectProfile(_sel);
-        Plugin.LastCharacter.Value = _sel;
+        FejdStartup.instance.SelectProfile(Plugin.LastCharacter.Value = _sel);
         _root.SetActive(false);
         FejdStartup.instance.OnCharacterStart();
     }
@@ -112,8 +94,7 @@ internal static class CharScreen
 
     internal static void Tick()
     {
-        string toast = Interlocked.Exchange(ref _pending, null);
-        if (toast != null) (_toast.text, _toastUntil) = (toast, Time.unscaledTime + 3);
+        if (Interlocked.Exchange(ref _pending, null) is string toast) (_toast.text, _toastUntil) = (toast, Time.unscaledTime + 3);
         _toast.gameObject.SetActive(Time.unscaledTime < _toastUntil);
         var f = FejdStartup.instance;
         f.m_camera.position = Party.Where(_sel) - f.m_camera.forward * (Plugin.CamDistance.Value * f.m_previewDistance);
@@ -124,10 +105,10 @@ internal static class CharScreen
 
     internal static void Confirm(string title, string text, string ok, Action action) => Dialog(title, text, ok, null, action);
 
-    // Acts only once the typed text equals name.
     internal static void ConfirmByName(string title, string text, string name, Action action) =>
         Dialog(title, text + " Type " + name + " to confirm.", title, name, action);
 
+    // With a name, it acts only once the typed text equals it.
     static void Dialog(string title, string text, string ok, string name, Action action)
     {
         var (win, typed) = Ask(Root, title, text, name == null ? null : "", null);
@@ -139,11 +120,10 @@ internal static class CharScreen
         }, true, null, null);
     }
 
-    // Valheim's own new-character widgets would stand over the view while it is up.
+    // Valheim's own new-character widgets would stand over the new-character view while it is up.
     internal static void HideForeign(bool hide = true)
     {
-        var panel = FejdStartup.instance.m_newCharacterPanel.transform;
-        for (int i = 0; i < panel.childCount; i++) panel.GetChild(i).gameObject.SetActive(!hide);
+        foreach (Transform widget in FejdStartup.instance.m_newCharacterPanel.transform) widget.gameObject.SetActive(!hide);
     }
 }
 
@@ -156,13 +136,9 @@ internal static class Party
     {
         Clear();
         var f = FejdStartup.instance;
-        var list = CharScreen.Ordered();
-        string[] slots = Plugin.Slots.Value.Split(';');
-        for (int i = 0; i < Math.Min(4, Math.Min(list.Count, slots.Length)); i++)
-        {
-            float[] xz = slots[i].Split(',').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
-            _placed[list[i].GetFilename()] = f.MakePreview(list[i], f.m_characterSpot.position + f.m_camera.right * xz[0] + f.m_camera.forward * xz[1]);
-        }
+        var at = Plugin.Slots.Value.Split(';').Select(s => s.Split(',').Select(n => float.Parse(n, CultureInfo.InvariantCulture)).ToArray());
+        foreach (var (p, xz) in CharScreen.Ordered().Zip(at).Take(4))
+            _placed[p.GetFilename()] = f.MakePreview(p, f.m_characterSpot.position + f.m_camera.right * xz[0] + f.m_camera.forward * xz[1]);
     }
 
     internal static void Clear()
@@ -172,11 +148,10 @@ internal static class Party
     }
 
     // Where the character stands, or Valheim's character spot when it is not at the fire.
-    internal static Vector3 Where(string file) => file != null && _placed.TryGetValue(file, out var g) && g != null
-        ? g.transform.position : FejdStartup.instance.m_characterSpot.position;
+    internal static Vector3 Where(string file) =>
+        file != null && _placed.TryGetValue(file, out var g) ? g.transform.position : FejdStartup.instance.m_characterSpot.position;
 }
 
-// Valheim's main-menu side.
 [HarmonyPatch(typeof(FejdStartup), nameof(FejdStartup.ShowCharacterSelection))]
 internal static class Fejd
 {
@@ -195,7 +170,7 @@ internal static class Fejd
 // Over Valheim's own new-character panel; Valheim checks the name and makes the character.
 internal static class NewCharView
 {
-    static Window _win;
+    static CampfireUi.Window _win;
 
     internal static bool Visible => _win != null && _win.Shown;
 
@@ -204,11 +179,7 @@ internal static class NewCharView
         var f = FejdStartup.instance;
         f.OnNewCharacter();
         (_win, var name) = Ask(CharScreen.Root, "New character", "Name", "", f.OnNewCharacterCancel);
-        _win.Buttons("Cancel", "Create", () =>
-        {
-            f.m_newCharacterName.text = name.text;
-            f.OnNewCharacterDone();
-        }, true, null, null);
+        _win.Buttons("Cancel", "Create", () => { f.m_newCharacterName.text = name.text; f.OnNewCharacterDone(); }, true, null, null);
     }
 
     internal static void Hide()

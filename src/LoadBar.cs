@@ -2,6 +2,7 @@ using HarmonyLib;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using static Elrivia.Campfire.CampfireUi;
 
 namespace Elrivia.Campfire;
 
@@ -9,7 +10,6 @@ namespace Elrivia.Campfire;
 [HarmonyPatch(typeof(SceneManager), nameof(SceneManager.LoadSceneAsync))]
 internal static class LoadBar
 {
-    const float W = 600;
     static AsyncOperation _op;
     static GameObject _root;
     static RectTransform _fill;
@@ -25,22 +25,17 @@ internal static class LoadBar
             Unload();
             return;
         }
-        if (_root == null) Build();
-        CampfireUi.Place(_fill, 0, 0, W * _op.progress, 12);
+        if (_root == null)
+        {
+            var canvas = RootCanvas(null, "campfire.loading", 100);
+            UnityEngine.Object.DontDestroyOnLoad(_root = canvas.gameObject); // the menu it starts from goes with the scene
+            At(Img(canvas, LoadingArt.Picture, White, "art").rectTransform, 0.5f, 0.5f, 0, 0, 1920, 1080);
+            var bar = At(Img(canvas, null, C("raised"), "bar").rectTransform, 0.5f, 0, 0, 80, 600, 12);
+            _fill = Img(bar, null, C("accent"), "fill").rectTransform;
+            _label = Text(bar, "", "mono", 13, C("mute"), 0, -28, 600, 20, TextAlignmentOptions.Center);
+        }
+        Place(_fill, 0, 0, 600 * _op.progress, 12);
         _label.text = "Loading " + (int)(_op.progress * 100) + "%";
-    }
-
-    static void Build()
-    {
-        var canvas = CampfireUi.RootCanvas(null, "campfire.loading", 100);
-        // Kept through the scene change, which destroys the menu it starts from.
-        UnityEngine.Object.DontDestroyOnLoad(canvas.gameObject);
-        _root = canvas.gameObject;
-        CampfireUi.At(CampfireUi.Img(canvas, LoadingArt.Picture, CampfireUi.White, "art").rectTransform, 0.5f, 0.5f, 0, 0, 1920, 1080);
-        var track = CampfireUi.Img(canvas, null, CampfireUi.C("raised"), "bar");
-        CampfireUi.At(track.rectTransform, 0.5f, 0, 0, 80, W, 12);
-        _fill = CampfireUi.Img(track.transform, null, CampfireUi.C("accent"), "fill").rectTransform;
-        _label = CampfireUi.Text(track.transform, "", "mono", 13, CampfireUi.C("mute"), 0, -28, W, 20, TextAlignmentOptions.Center);
     }
 
     internal static void Unload()

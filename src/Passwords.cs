@@ -1,13 +1,11 @@
-using System;
-using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using UnityEngine;
 
 namespace Elrivia.Campfire;
 
-// RememberPasswords: a password that got in is kept per server address, encrypted in Valheim's prefs,
-// and filled into Valheim's password field when that server asks again.
+// RememberPasswords: a password that got in is kept per server, encrypted in Valheim's prefs, and
+// filled into Valheim's password field when that server asks again.
 internal static class Passwords
 {
     static bool _asked;
@@ -19,27 +17,19 @@ internal static class Passwords
         if (f != null && asking != _asked && Plugin.RememberPasswords.Value)
         {
             string key = "campfire.password." + f.m_joinAddress, stored = PlayerPrefs.GetString(key, "");
-            if (asking && stored != "") f.m_passwordInput.text = Decrypt(stored);
-            else if (!asking && f.m_connected) PlayerPrefs.SetString(key, Encrypt(f.m_passwordInput.text));
+            if (asking && stored != "") f.m_passwordInput.text = Crypt(stored, false);
+            else if (!asking && f.m_connected) PlayerPrefs.SetString(key, Crypt(f.m_passwordInput.text, true));
         }
         _asked = asking;
     }
 
-    // The key comes from this machine and user; each value carries its own fresh IV in front.
-    static byte[] Key => SHA256.HashData(Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName));
-
-    static string Encrypt(string plain)
+    // AES with a key from this machine and user; an encrypted value carries its own fresh IV in front.
+    static string Crypt(string text, bool encrypt)
     {
         using var aes = Aes.Create();
-        aes.Key = Key;
-        return Convert.ToBase64String(aes.IV.Concat(aes.EncryptCbc(Encoding.UTF8.GetBytes(plain), aes.IV)).ToArray());
-    }
-
-    static string Decrypt(string stored)
-    {
-        byte[] data = Convert.FromBase64String(stored);
-        using var aes = Aes.Create();
-        aes.Key = Key;
+        aes.Key = SHA256.HashData(Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName));
+        if (encrypt) return Convert.ToBase64String([.. aes.IV, .. aes.EncryptCbc(Encoding.UTF8.GetBytes(text), aes.IV)]);
+        byte[] data = Convert.FromBase64String(text);
         return Encoding.UTF8.GetString(aes.DecryptCbc(data[16..], data[..16]));
     }
 }
@@ -53,18 +43,12 @@ internal static class PasswordPrompt
     {
         var f = FejdStartup.instance;
         if (f == null || !f.m_passwordDialog.activeSelf) Unload();
-        else if (_root == null) Build(f);
-    }
-
-    static void Build(FejdStartup f)
-    {
-        _root = CampfireUi.RootCanvas(null, "campfire.password", 50).gameObject;
-        var (win, field) = CampfireUi.Ask(_root.transform, "Server password", f.m_joinAddress, f.m_passwordInput.text, f.OnPasswordCancel);
-        win.Buttons("Cancel", "Join", () =>
+        else if (_root == null)
         {
-            f.m_passwordInput.text = field.text;
-            f.OnPasswordEnter();
-        }, true, null, null);
+            _root = CampfireUi.RootCanvas(null, "campfire.password", 50).gameObject;
+            var (win, field) = CampfireUi.Ask(_root.transform, "Server password", f.m_joinAddress, f.m_passwordInput.text, f.OnPasswordCancel);
+            win.Buttons("Cancel", "Join", () => { f.m_passwordInput.text = field.text; f.OnPasswordEnter(); }, true, null, null);
+        }
     }
 
     internal static void Unload()

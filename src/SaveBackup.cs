@@ -1,7 +1,4 @@
-using System;
 using System.Globalization;
-using System.IO;
-using System.Linq;
 using BepInEx.Logging;
 using HarmonyLib;
 
@@ -20,19 +17,17 @@ internal static class SaveBackup
     [HarmonyPrefix, HarmonyPatch(typeof(SaveSystem), nameof(SaveSystem.MoveSource))]
     static void MoveSource(SaveFile file) => Copy(file);
 
-    // A restore replaces the save that the backup belongs to, so that save is copied.
+    // A restore replaces the save that the backup belongs to.
     [HarmonyPrefix, HarmonyPatch(typeof(SaveSystem), nameof(SaveSystem.RestoreBackup))]
     static void RestoreBackup(SaveFile backup)
     {
-        foreach (SaveDataType type in Enum.GetValues(typeof(SaveDataType)))
-            foreach (SaveWithBackups save in SaveSystem.GetSavesByType(type))
-                if (!save.IsDeleted && save.BackupFiles.Contains(backup)) Copy(save.PrimaryFile);
+        foreach (var save in Enum.GetValues<SaveDataType>().SelectMany(SaveSystem.GetSavesByType))
+            if (!save.IsDeleted && save.BackupFiles.Contains(backup)) Copy(save.PrimaryFile);
     }
 
     static void Copy(SaveFile file)
     {
-        string dir = Path.Combine(DataDir, "campfire-backups");
-        Directory.CreateDirectory(dir);
+        string dir = Directory.CreateDirectory(Path.Combine(DataDir, "campfire-backups")).FullName;
         string stamp = DateTime.Now.ToString("yyyyMMdd-HHmmss-fff", CultureInfo.InvariantCulture);
         foreach (string path in file.AllPaths) File.Copy(path, Path.Combine(dir, stamp + "_" + Path.GetFileName(path)));
     }

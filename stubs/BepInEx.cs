@@ -15,14 +15,10 @@ namespace BepInEx
 
     public class BaseUnityPlugin : MonoBehaviour
     {
-        public ConfigFile Config { get; }
-        protected ManualLogSource Logger { get; }
-        protected BaseUnityPlugin()
-        {
-            var info = GetType().GetCustomAttribute<BepInPlugin>();
-            Config = new(Path.Combine(Application.persistentDataPath, "BepInEx", "config", info.GUID + ".cfg"));
-            Logger = new(info.Name);
-        }
+        static BepInPlugin Info(object plugin) => plugin.GetType().GetCustomAttribute<BepInPlugin>();
+        ConfigFile _config;
+        public ConfigFile Config => _config ??= new(Path.Combine(Application.persistentDataPath, "BepInEx/config", Info(this).GUID + ".cfg"));
+        protected ManualLogSource Logger => new(Info(this).Name);
     }
 
     public static class Chainloader
@@ -49,57 +45,40 @@ namespace BepInEx.Logging
 
 namespace BepInEx.Configuration
 {
-    public abstract class ConfigEntryBase(string section, string key, string description)
+    // Its value lives in the file's data; setting it saves the file.
+    public sealed class ConfigEntry<T>(ConfigFile file, string section, string key)
     {
-        internal readonly string section = section, key = key, description = description;
-        internal string defaultText;
-        internal abstract string Text { get; set; }
-    }
-
-    public sealed class ConfigEntry<T> : ConfigEntryBase
-    {
-        readonly ConfigFile file;
-        T value;
-        internal ConfigEntry(ConfigFile file, string section, string key, T value, string description) : base(section, key, description) =>
-            (this.file, this.value, defaultText) = (file, value, Convert.ToString(value, CultureInfo.InvariantCulture));
-        public T Value { get => value; set { this.value = value; file.Save(); } }
-        internal override string Text
+        public T Value
         {
-            get => Convert.ToString(value, CultureInfo.InvariantCulture);
-            set => this.value = (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
+            get => (T)Convert.ChangeType(file.data[section][key], typeof(T), CultureInfo.InvariantCulture);
+            set { file.data[section][key] = Convert.ToString(value, CultureInfo.InvariantCulture); file.Save(); }
         }
     }
 
-    // An .ini file: each entry under its section, its description and default above it.
+    // An .ini file: each setting under its section, its description and default above it.
     public class ConfigFile(string path)
     {
-        readonly List<ConfigEntryBase> entries = new();
-        readonly FileIniDataParser ini = new() { Parser = { Configuration = { CommentString = "#" } } };
+        static readonly FileIniDataParser ini = new() { Parser = { Configuration = { CommentString = "#" } } };
+        internal IniData data = new() { Configuration = ini.Parser.Configuration };
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
-            var e = new ConfigEntry<T>(this, section, key, defaultValue, description);
-            entries.Add(e);
             Reload();
+            string text = Convert.ToString(defaultValue, CultureInfo.InvariantCulture);
+            data.Sections.AddSection(section);
+            if (!data[section].ContainsKey(key)) data[section].AddKey(key, text);
+            data[section].GetKeyData(key).Comments = ["# " + description, " Default value: " + text];
             Save();
-            return e;
+            return new(this, section, key);
         }
 
         public void Reload()
         {
-            var data = File.Exists(path) ? ini.ReadFile(path) : new IniData();
-            foreach (var e in entries) e.Text = data[e.section]?[e.key] ?? e.Text;
+            if (File.Exists(path)) data = ini.ReadFile(path);
         }
 
         internal void Save()
         {
-            var data = new IniData { Configuration = ini.Parser.Configuration };
-            foreach (var e in entries)
-            {
-                data.Sections.AddSection(e.section);
-                data[e.section].AddKey(e.key, e.Text);
-                data[e.section].GetKeyData(e.key).Comments = ["# " + e.description, " Default value: " + e.defaultText];
-            }
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             ini.WriteFile(path, data);
         }

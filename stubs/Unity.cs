@@ -10,10 +10,9 @@ namespace UnityEngine;
 public class Object
 {
     internal bool dead;
-    public string name;
     public static bool operator ==(Object a, Object b) => a is null || a.dead ? b is null || b.dead : ReferenceEquals(a, b);
     public static bool operator !=(Object a, Object b) => !(a == b);
-    public static void Destroy(Object o) { if (o != null) o.Kill(); } // at once, not at the frame's end
+    public static void Destroy(Object o) { if (o != null) o.Kill(); } // at once
     public static void DontDestroyOnLoad(GameObject o) => o.keep = true;
     internal virtual void Kill() => dead = true;
 }
@@ -25,21 +24,20 @@ public class GameObject : Object
     internal bool keep;
     public bool activeSelf { get; private set; } = true;
     public Transform transform { get; }
-    public GameObject(string name) { this.name = name; transform = AddComponent<RectTransform>(); Roots.Add(this); }
+    public GameObject(string name) => transform = AddComponent<RectTransform>().Root();
     public void SetActive(bool on) => activeSelf = on;
     public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
     public Component AddComponent(Type t)
     {
         var c = (Component)Activator.CreateInstance(t);
-        c.gameObject = this;
-        parts.Add(c);
+        (c.gameObject = this).parts.Add(c);
         (c as MonoBehaviour)?.Call("Awake");
         return c;
     }
     public T GetComponent<T>() => parts.OfType<T>().FirstOrDefault();
     internal override void Kill()
     {
-        foreach (var c in transform.children.ToList()) c.gameObject.Kill();
+        transform.children.ToList().ForEach(c => c.gameObject.Kill());
         transform.SetParent(null);
         Roots.Remove(this);
         parts.ForEach(c => c.Kill());
@@ -55,19 +53,17 @@ public class Component : Object
     internal override void Kill() { (this as MonoBehaviour)?.Call("OnDestroy"); base.Kill(); }
 }
 
-public class Transform : Component
+public class Transform : Component, System.Collections.IEnumerable
 {
     internal readonly List<Transform> children = new();
     Transform _parent;
-    public Vector3 position, localEulerAngles;
-    public Vector3 forward => new(0, 0, 1); // nothing turns: the camera looks along +z
-    public Vector3 right => new(1, 0, 0);
-    public int childCount => children.Count;
-    public Transform GetChild(int i) => children[i];
+    public Vector3 position, localEulerAngles, forward = new(0, 0, 1), right = new(1, 0, 0); // nothing turns
+    public System.Collections.IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
+    internal Transform Root() { GameObject.Roots.Add(gameObject); return this; }
     public void SetParent(Transform p, bool worldPositionStays = true)
     {
         if (_parent == null) GameObject.Roots.Remove(gameObject); else _parent.children.Remove(this);
-        if ((_parent = p) == null) GameObject.Roots.Add(gameObject); else p.children.Add(this);
+        if ((_parent = p) == null) Root(); else p.children.Add(this);
     }
 }
 
@@ -92,9 +88,9 @@ public record struct Vector3(float x, float y, float z)
     public static Vector3 operator *(Vector3 a, float k) => new(a.x * k, a.y * k, a.z * k);
 }
 public record struct Color(float r, float g, float b, float a = 1);
-public enum KeyCode { None, R, LeftControl, RightControl }
+public enum KeyCode { R, LeftControl, RightControl }
 
-public static class Input // keys that Loop.Press puts down stay held for one frame
+public static class Input // Loop.Press holds keys down for one frame
 {
     internal static readonly HashSet<KeyCode> held = new();
     public static bool GetKey(KeyCode k) => held.Contains(k);
@@ -121,8 +117,7 @@ public class AsyncOperation
 {
     public float progress { get; internal set; }
     public bool isDone => progress >= 1;
-    public event Action<AsyncOperation> completed;
-    internal void Done() => completed?.Invoke(this);
+    public Action<AsyncOperation> completed = _ => { };
 }
 
 public static class Loop
@@ -155,40 +150,35 @@ public static class Loop
             try { if (!m.dead) m.Call("Update"); } catch (Exception e) { Console.Error.WriteLine(e.InnerException); }
         Time.unscaledTime += 1 / 60f;
         Input.held.Clear();
-        foreach (var op in SceneManager.loading.ToList()) // a scene loads in eight frames, then all but the kept objects go
+        foreach (var op in SceneManager.loading.ToList()) // a scene loads in eight frames; then all but the kept objects go
             if ((op.progress += 0.125f) >= 1)
             {
                 SceneManager.loading.Remove(op);
                 GameObject.Roots.Where(g => !g.keep).ToList().ForEach(Object.Destroy);
-                op.Done();
+                op.completed(op);
             }
     }
 
-    // Active objects' components in drawing order.
-    static List<T> All<T>() => GameObject.Roots.SelectMany(Walk<T>).ToList();
+    static List<T> All<T>() => GameObject.Roots.SelectMany(Walk<T>).ToList(); // active ones, in drawing order
     static IEnumerable<T> Walk<T>(GameObject g) => g.activeSelf ? g.parts.OfType<T>().Concat(g.transform.children.SelectMany(c => Walk<T>(c.gameObject))) : [];
-    static TMP_Text Label(Button b) => Walk<TMP_Text>(b.gameObject).FirstOrDefault();
+    static TMP_Text Label(Button b) => Walk<TMP_Text>(b.gameObject).First();
 
     // [button], <input field>, text; a text in the world with where it stands.
-    public static List<string> Screen()
+    public static List<string> Screen() => All<Component>().Select(c => c switch
     {
-        var labels = All<Button>().Select(Label).ToHashSet();
-        return All<Component>().Select(c => c switch
-        {
-            Button b => "[" + Label(b)?.text + "]" + (b.interactable ? "" : " (off)"),
-            TMP_InputField f => "<" + f.text + ">",
-            TextMeshPro w => $"{w.text} @ {w.transform.position.x:0.0},{w.transform.position.z:0.0}",
-            TMP_Text t when !labels.Contains(t) => t.text,
-            _ => "",
-        }).Where(l => l != "").ToList();
-    }
+        Button b => "[" + Label(b).text + "]" + (b.interactable ? "" : " (off)"),
+        TMP_InputField f => "<" + f.text + ">",
+        TextMeshPro w => $"{w.text} @ {w.transform.position.x:0.0},{w.transform.position.z:0.0}",
+        TMP_Text t when !All<Button>().Select(Label).Contains(t) => t.text,
+        _ => "",
+    }).Where(l => l != "").ToList();
 
     // The topmost button with this label, or the n-th printed for "label #n".
     public static bool Click(string label)
     {
         int at = label.LastIndexOf(" #"), n = 0;
         if (at > 0 && int.TryParse(label[(at + 2)..], out n)) label = label[..at];
-        var hits = All<Button>().Where(b => b.interactable && Label(b)?.text == label).ToList();
+        var hits = All<Button>().Where(b => b.interactable && Label(b).text == label).ToList();
         var hit = n > 0 ? hits.ElementAtOrDefault(n - 1) : hits.LastOrDefault();
         hit?.onClick.calls();
         return hit is not null;

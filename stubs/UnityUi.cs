@@ -1,5 +1,4 @@
 // Stand-in for Unity's UI, TextMeshPro and scene loading.
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -8,20 +7,23 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         internal static readonly List<AsyncOperation> loading = new();
-        [MethodImpl(MethodImplOptions.NoInlining)]
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static AsyncOperation LoadSceneAsync(string sceneName) { loading.Add(new()); return loading[^1]; }
+    }
+}
+
+namespace UnityEngine
+{
+    public static class Resources
+    {
+        public static T Load<T>(string path) where T : Object => null; // the stand-in ships no assets
     }
 }
 
 namespace UnityEngine.UI
 {
-    public class Graphic : Component
-    {
-        public Color color;
-        public bool raycastTarget = true;
-        public RectTransform rectTransform => (RectTransform)transform;
-    }
-    public class Image : Graphic { public Sprite sprite; public float pixelsPerUnitMultiplier = 1; }
+    public class Graphic : Component { public Color color; public bool raycastTarget; public RectTransform rectTransform => (RectTransform)transform; }
+    public class Image : Graphic { public Sprite sprite; public float pixelsPerUnitMultiplier; }
     public class Outline : Component { public Color effectColor; }
     public class Selectable : Component { public bool interactable = true; }
     public class Button : Selectable { public Event onClick { get; } = new(); }

@@ -1,6 +1,5 @@
-// Stand-in for Valheim: its main menu as plain panels, profiles, saves as real files in the data folder,
-// and a server join. Settings: VALHEIM_CLOUD_BYTES, the Steam cloud's capacity (0: no cloud storage);
-// VALHEIM_SERVER_PASSWORD, the server's password ("ember" when unset).
+// Stand-in for Valheim: the main menu as plain panels, saves as files in the data folder, a server join.
+// Settings: VALHEIM_CLOUD_BYTES, the Steam cloud's size (0: no cloud storage); VALHEIM_SERVER_PASSWORD ("ember").
 using System.Runtime.CompilerServices;
 using TMPro;
 using UnityEngine;
@@ -17,16 +16,16 @@ public class FejdStartup : MonoBehaviour
     public float m_previewDistance = 4;
     public string m_joinAddress;
     public bool m_connected;
-    TMP_Text m_selected, m_message;
-    static PlayerProfile s_profile;
+    TMP_Text m_message;
+    PlayerProfile m_profile;
 
     void Awake()
     {
         instance = this;
         SaveSystem.ForceRefreshCache();
-        m_characterSpot.position = new Vector3(0, 0, 5);
+        m_characterSpot.position = new(0, 0, 5);
         m_menuTitle = Label(transform, "VALHEIM").gameObject;
-        m_selected = Label((m_selectCharacterPanel = Panel(("Start", OnCharacterStart), ("New", OnNewCharacter))).transform, "");
+        m_selectCharacterPanel = Panel(("Start", OnCharacterStart), ("New", OnNewCharacter));
         m_newCharacterName = Field(m_newCharacterPanel = Panel(("Create", OnNewCharacterDone), ("Cancel", OnNewCharacterCancel)));
         m_serverAddress = Field(m_startGamePanel = Panel(("Start world", () => LoadWorld("In the world")), ("Join", OnJoin)));
         m_passwordInput = Field(m_passwordDialog = Panel(("OK", OnPasswordEnter), ("Cancel", OnPasswordCancel)));
@@ -37,38 +36,26 @@ public class FejdStartup : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void ShowCharacterSelection()
     {
-        var all = SaveSystem.GetAllPlayerProfiles();
-        if (!all.Contains(s_profile)) s_profile = all.FirstOrDefault();
-        m_selected.text = s_profile?.GetName() ?? "No characters";
+        m_profile = SaveSystem.GetAllPlayerProfiles().FirstOrDefault();
         Show(m_selectCharacterPanel);
     }
 
-    public void SelectProfile(string filename) => s_profile = SaveSystem.GetAllPlayerProfiles().First(p => p.GetFilename() == filename);
-
-    public void OnCharacterStart()
-    {
-        if (s_profile != null) Show(m_startGamePanel);
-    }
-
-    public void OnNewCharacter()
-    {
-        m_newCharacterName.text = "";
-        Show(m_newCharacterPanel);
-    }
+    public void SelectProfile(string filename) => m_profile = SaveSystem.GetAllPlayerProfiles().First(p => p.GetFilename() == filename);
+    public void OnCharacterStart() => Show(m_profile == null ? m_selectCharacterPanel : m_startGamePanel);
+    public void OnNewCharacter() => Show(m_newCharacterPanel);
+    public void OnNewCharacterCancel() => ShowCharacterSelection();
 
     public void OnNewCharacterDone()
     {
-        string name = m_newCharacterName.text.Trim(), path = Path.Combine(SaveSystem.Dir("Characters", FileSource.Local), name.ToLowerInvariant() + ".fch");
+        string name = m_newCharacterName.text, file = SaveSystem.Dir("Characters", FileSource.Local) + "/" + name.ToLower() + ".fch";
         m_message.text = "That name can't be used";
-        if (name.Length < 3 || !name.All(char.IsLetter) || File.Exists(path)) return;
-        Directory.CreateDirectory(Path.GetDirectoryName(path));
-        File.WriteAllText(path, name);
+        if (name.Length < 3 || !name.All(char.IsLetter) || File.Exists(file)) return;
+        Directory.CreateDirectory(Path.GetDirectoryName(file));
+        File.WriteAllText(file, name);
+        (m_message.text, m_newCharacterName.text) = ("", "");
         SaveSystem.ForceRefreshCache();
-        (s_profile, m_message.text) = (new PlayerProfile(name.ToLowerInvariant(), name), "");
         ShowCharacterSelection();
     }
-
-    public void OnNewCharacterCancel() => ShowCharacterSelection();
 
     public void OnJoin()
     {
@@ -89,15 +76,14 @@ public class FejdStartup : MonoBehaviour
     // The character's model: its name where it stands.
     public GameObject MakePreview(PlayerProfile profile, Vector3 at)
     {
-        var preview = new GameObject("preview");
-        preview.transform.position = at;
-        preview.AddComponent<TextMeshPro>().text = profile.GetName();
-        return preview;
+        var name = Label(null, profile.GetName(), typeof(TextMeshPro));
+        name.transform.position = at;
+        return name.gameObject;
     }
 
     void LoadWorld(string where)
     {
-        string who = s_profile.GetName();
+        string who = m_profile.GetName();
         SceneManager.LoadSceneAsync("main").completed += _ => Label(null, where + " as " + who);
     }
 
@@ -116,12 +102,12 @@ public class FejdStartup : MonoBehaviour
 
     static TMP_InputField Field(GameObject panel) => Label(panel.transform, "").gameObject.AddComponent<TMP_InputField>();
 
-    static TMP_Text Label(Transform parent, string text)
+    static TMP_Text Label(Transform parent, string text, Type kind = null)
     {
-        var t = new GameObject("text").AddComponent<TextMeshProUGUI>();
-        t.transform.SetParent(parent);
-        t.text = text;
-        return t;
+        var label = (TMP_Text)new GameObject(text).AddComponent(kind ?? typeof(TextMeshProUGUI));
+        label.transform.SetParent(parent);
+        label.text = text;
+        return label;
     }
 }
 
@@ -136,9 +122,8 @@ public enum SaveDataType { World, Character }
 public static class FileHelpers
 {
     public enum FileSource { Local, Steam }
-    static ulong Capacity => ulong.TryParse(Environment.GetEnvironmentVariable("VALHEIM_CLOUD_BYTES"), out var c) ? c : 100 << 20;
-    public static bool CloudStorageSupportedAndEnabled => Capacity > 0;
-    public static ulong GetTotalCloudCapacity() => Capacity;
+    public static bool CloudStorageSupportedAndEnabled => GetTotalCloudCapacity() > 0;
+    public static ulong GetTotalCloudCapacity() => ulong.TryParse(Environment.GetEnvironmentVariable("VALHEIM_CLOUD_BYTES"), out var c) ? c : 100 << 20;
     public static ulong GetTotalCloudUsage() => Enum.GetValues<SaveDataType>().SelectMany(SaveSystem.GetSavesByType).SelectMany(s => s.AllFiles)
         .Where(f => FileSourceHelper.IsCloud(f.m_source)).Aggregate(0UL, (sum, f) => sum + f.Size);
 }
@@ -149,25 +134,21 @@ public static class FileSourceHelper
     public static bool IsNotCloud(FileSource source) => !IsCloud(source);
 }
 
-public class SaveFile(FileSource source, string[] paths) // a world's .db and .fwl, or a character's .fch
+// A world's .db and .fwl, or a character's .fch.
+public record SaveFile(FileSource m_source, string[] AllPaths)
 {
-    public FileSource m_source = source;
-    public string[] AllPaths => paths;
-    public string Name => Path.GetFileNameWithoutExtension(paths[0]);
-    public ulong Size => (ulong)paths.Sum(p => new FileInfo(p).Length);
-    public DateTime LastModified => paths.Max(File.GetLastWriteTime);
+    public string Name => Path.GetFileNameWithoutExtension(AllPaths[0]);
+    public ulong Size => (ulong)AllPaths.Sum(p => new FileInfo(p).Length);
+    public DateTime LastModified => AllPaths.Max(File.GetLastWriteTime);
     public bool IsChunked => false;
     public string ChunkedDirectory => null;
 }
 
 // The newest primary file, if one is left; the rest are backups (NAME_backup_...) and the same name elsewhere.
-public class SaveWithBackups(string name, SaveFile primary, SaveFile[] backups)
+public record SaveWithBackups(string Name, SaveFile PrimaryFile, SaveFile[] BackupFiles)
 {
-    public string Name => name;
-    public SaveFile PrimaryFile => primary;
-    public SaveFile[] BackupFiles => backups;
-    public bool IsDeleted => primary == null;
-    public IEnumerable<SaveFile> AllFiles => backups.Append(primary).OfType<SaveFile>();
+    public bool IsDeleted => PrimaryFile == null;
+    public IEnumerable<SaveFile> AllFiles => BackupFiles.Append(PrimaryFile).OfType<SaveFile>();
     public ulong SizeWithBackups => AllFiles.Aggregate(0UL, (sum, f) => sum + f.Size);
 }
 
@@ -180,9 +161,9 @@ public static class SaveSystem
     internal static string Dir(string kind, FileSource source) => Path.Combine(Application.persistentDataPath, FileSourceHelper.IsCloud(source) ? "cloud" : "", kind);
     public static void ForceRefreshCache() => s_cache = Enum.GetValues<SaveDataType>().ToDictionary(t => t, Scan);
     public static IEnumerable<SaveWithBackups> GetSavesByType(SaveDataType type) => s_cache[type];
+    public static bool IsCorrupt(SaveFile file) => file.AllPaths.Any(p => new FileInfo(p).Length == 0);
     public static List<PlayerProfile> GetAllPlayerProfiles() => GetSavesByType(SaveDataType.Character).Where(s => !s.IsDeleted && !IsCorrupt(s.PrimaryFile))
         .Select(s => new PlayerProfile(s.Name, File.ReadAllText(s.PrimaryFile.AllPaths[0]))).ToList();
-    public static bool IsCorrupt(SaveFile file) => file.AllPaths.Any(p => new FileInfo(p).Length == 0);
 
     static SaveWithBackups[] Scan(SaveDataType type) => new[] { FileSource.Local, FileSource.Steam }
         .SelectMany(s => Directory.Exists(Dir(type + "s", s)) ? Directory.GetFiles(Dir(type + "s", s)).Order()
@@ -213,11 +194,7 @@ public static class SaveSystem
     {
         cloudQuotaExceeded = FileSourceHelper.IsCloud(destination) && GetTotalCloudUsage() + file.Size > GetTotalCloudCapacity();
         foreach (var p in cloudQuotaExceeded ? [] : file.AllPaths)
-        {
-            string dir = Dir(Path.GetFileName(Path.GetDirectoryName(p)), destination);
-            Directory.CreateDirectory(dir);
-            File.Move(p, Path.Combine(dir, Path.GetFileName(p)));
-        }
+            File.Move(p, Directory.CreateDirectory(Dir(Path.GetFileName(Path.GetDirectoryName(p)), destination)).FullName + "/" + Path.GetFileName(p));
         return !cloudQuotaExceeded;
     }
 }

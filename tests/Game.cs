@@ -1,4 +1,3 @@
-using System.Reflection;
 using BepInEx;
 using Elrivia.Campfire;
 using UnityEngine;
@@ -7,24 +6,25 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Valheim's menu on a fresh data folder, then the plugin through the chainloader, as the host starts them.
+// Valheim's menu on a data folder, then the plugin through the chainloader, as the host starts them.
 sealed class Game : IDisposable
 {
-    public readonly string Data, Config;
+    public readonly string Data;
     readonly GameObject _bepinex;
 
     public Game(string data, params string[] characters)
     {
+        for (var last = SceneManager.LoadSceneAsync(""); !last.isDone;) Loop.Step(); // the last test's scene goes
         Application.persistentDataPath = Data = data ?? Directory.CreateTempSubdirectory().FullName;
-        Config = Path.Combine(Data, "BepInEx/config/elrivia.campfire.cfg");
         foreach (var c in characters) Put("Characters/" + c.ToLower() + ".fch", c);
-        // A new process would start with no card open.
-        ((HashSet<string>)typeof(Plugin).Assembly.GetType("Elrivia.Campfire.SavesView").GetField("_open", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+        // A new game starts with no save card open.
+        ((HashSet<string>)typeof(SavesView).GetField("_open", (System.Reflection.BindingFlags)40).GetValue(null)).Clear();
         new GameObject("menu").AddComponent<FejdStartup>();
         Loop.Step();
         _bepinex = Chainloader.Load(typeof(Plugin).Assembly);
     }
 
+    public string Config => File.ReadAllText(Data + "/BepInEx/config/elrivia.campfire.cfg");
     public static List<string> Screen => Loop.Screen();
     public static void Click(string label) => Loop.Step(() => Assert.True(Loop.Click(label), label));
 
@@ -35,17 +35,10 @@ sealed class Game : IDisposable
         File.SetLastWriteTime(file, DateTime.Now.AddDays(-daysAgo));
     }
 
-    public void Unload()
-    {
-        UnityEngine.Object.Destroy(_bepinex);
-        Loop.Step();
-    }
-
     public void Dispose()
     {
-        Unload();
+        UnityEngine.Object.Destroy(_bepinex);
         Environment.SetEnvironmentVariable("VALHEIM_CLOUD_BYTES", null);
-        var end = SceneManager.LoadSceneAsync("end");
-        while (!end.isDone) Loop.Step();
+        Loop.Step();
     }
 }

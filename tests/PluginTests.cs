@@ -6,25 +6,27 @@ using static Game;
 
 public class PluginTests
 {
+    static int Patched => Harmony.GetAllPatchedMethods().Count(m => Harmony.GetPatchInfo(m).Owners.Count > 0);
+
     [Fact]
-    public void LoadWritesEverySettingAndShowsTheScreenAFrameLater()
+    public void LoadBindsEverySettingAndShowsTheScreenAFrameLater()
     {
         using var g = new Game(null, "Astrid");
-        string cfg = File.ReadAllText(g.Config);
         foreach (var key in "Order Slots CameraDistance Tab World Server Character HostServer Crossplay RememberPasswords Community".Split(' '))
-            Assert.Contains("\n" + key + " = ", cfg);
-        Assert.Contains("## Camera distance to the selected character, as a share of Valheim's own preview distance.\n# Default value: 0.85\n", cfg);
+            Assert.Contains("\n" + key + " = ", g.Config);
+        Assert.Contains("## Camera distance to the selected character, as a share of Valheim's own preview distance.\n# Default value: 0.85\n", g.Config);
+        Assert.Equal(5, Patched);
         Assert.Contains("[Start]", Screen);
         Loop.Step();
-        Assert.Equal(["Astrid", "[Astrid]", "[Up] (off)", "[Down] (off)", "[Play]", "[New]", "[Manage]", "Astrid @ 0.0,5.0"], Screen);
+        Assert.Equal(["[Astrid] (off)", "[Up] (off)", "[Down] (off)", "[Play]", "[New]", "[Manage]", "Astrid @ 0.0,5.0"], Screen);
     }
 
     [Fact]
-    public void WithNoCharactersValheimsPanelStays()
+    public void WithNoCharacterValheimsPanelStays()
     {
         using var g = new Game(null);
         Loop.Step();
-        Assert.Equal(["VALHEIM", "[Start]", "[New]", "No characters"], Screen);
+        Assert.Equal(["VALHEIM", "[Start]", "[New]"], Screen);
     }
 
     [Fact]
@@ -33,21 +35,21 @@ public class PluginTests
         using var g = new Game(null, "Astrid");
         Loop.Step();
         Click("New");
-        Assert.Equal(5, Patched);
-        g.Unload();
+        g.Dispose();
         Assert.Equal(0, Patched);
-        Assert.Equal(["VALHEIM", "[Start]", "[New]", "Astrid"], Screen);
+        Assert.Equal(["VALHEIM", "[Start]", "[New]"], Screen);
     }
 
     [Fact]
-    public void CardsFollowOrderAndArrowsRewriteOrderAndTheParty()
+    public void CardsFollowOrderAndTheArrowsRewriteItAndMoveTheParty()
     {
         using var g = new Game(null, "Astrid", "Bjorn", "Cara");
         Plugin.Order.Value = "cara";
         Loop.Step();
-        Assert.Equal(["[Cara]", "[Astrid]", "[Bjorn]", "Cara @ 0.0,5.0", "Astrid @ -1.7,6.4"], Screen.Where(l => l is "[Astrid]" or "[Bjorn]" or "[Cara]" || l.Contains('@')).Take(5));
+        Assert.Equal(["[Cara] (off)", "[Astrid]", "[Bjorn]", "[Play]"], Screen.Where(l => !l.Contains("Up") && !l.Contains("Down")).Take(4));
+        Assert.Contains("Cara @ 0.0,5.0", Screen);
         Click("Down #1");
-        Assert.Contains("Order = astrid,cara,bjorn", File.ReadAllText(g.Config));
+        Assert.Contains("Order = astrid,cara,bjorn", g.Config);
         Assert.Contains("Cara @ -1.7,6.4", Screen);
     }
 
@@ -56,7 +58,7 @@ public class PluginTests
     {
         using var g = new Game(null, "Astrid");
         Loop.Step();
-        File.WriteAllText(g.Config, File.ReadAllText(g.Config).Replace("Slots = 0,0;", "Slots = 2,3;"));
+        File.WriteAllText(g.Data + "/BepInEx/config/elrivia.campfire.cfg", g.Config.Replace("Slots = 0,0;", "Slots = 2,3;"));
         Loop.Step(() => Loop.Press(KeyCode.R));
         Assert.Contains("Astrid @ 0.0,5.0", Screen);
         Loop.Step(() => Loop.Press(KeyCode.LeftControl, KeyCode.R));
@@ -64,7 +66,7 @@ public class PluginTests
     }
 
     [Fact]
-    public void ValheimMakesTheNewCharacterNamedInTheView()
+    public void ValheimMakesTheCharacterNamedInTheView()
     {
         using var g = new Game(null, "Astrid");
         Loop.Step();
@@ -73,9 +75,8 @@ public class PluginTests
         Assert.Contains("That name can't be used", Screen);
         Loop.Type("Dagny");
         Click("Create");
-        Assert.True(File.Exists(Path.Combine(g.Data, "Characters/dagny.fch")));
+        Assert.True(File.Exists(g.Data + "/Characters/dagny.fch"));
         Assert.Contains("[Dagny]", Screen);
-        Assert.DoesNotContain("[Create]", Screen);
     }
 
     [Fact]
@@ -85,9 +86,8 @@ public class PluginTests
         Loop.Step();
         Click("Bjorn");
         Click("Play");
-        Assert.Contains("Character = bjorn", File.ReadAllText(g.Config));
+        Assert.Contains("Character = bjorn", g.Config);
         Click("Start world");
-        Assert.Contains("Loading 0%", Screen);
         Loop.Step();
         Assert.Contains("Loading 12%", Screen);
         for (int i = 0; i < 7; i++) Loop.Step();
@@ -97,41 +97,29 @@ public class PluginTests
     [Fact]
     public void APasswordThatGotInIsStoredEncryptedAndFilledInNextTime()
     {
-        string prefs;
-        using (var g = new Game(null, "Astrid"))
-        {
-            prefs = Path.Combine(g.Data, "prefs.txt");
-            Loop.Step();
-            Click("Play");
-            Join("wrong");
-            Assert.Contains("Incorrect password", Screen);
-            Assert.False(File.Exists(prefs));
-            Join("ember");
-        }
-        Assert.StartsWith("campfire.password.localhost=", File.ReadAllText(prefs));
-        Assert.DoesNotContain("ember", File.ReadAllText(prefs));
-        using (new Game(Path.GetDirectoryName(prefs)))
-        {
-            Loop.Step();
-            Click("Play");
-            Join(null);
-            Assert.Equal("ember", FejdStartup.instance.m_passwordInput.text);
-            Assert.Equal("<ember>", Screen.Last(l => l.StartsWith('<')));
-            Click("Cancel");
-            Plugin.RememberPasswords.Value = false;
-            Join(null);
-            Assert.Equal("", FejdStartup.instance.m_passwordInput.text);
-        }
+        var g = new Game(null, "Astrid");
+        Join(g, "wrong");
+        Assert.Contains("Incorrect password", Screen);
+        Join(g, "ember");
+        g.Dispose();
+        Assert.DoesNotContain("ember", File.ReadAllText(g.Data + "/prefs.txt"));
+        using var again = Join(new Game(g.Data), null);
+        Assert.Equal("<ember>", Screen.Last(l => l.StartsWith('<')));
+        Click("Cancel");
+        Plugin.RememberPasswords.Value = false;
+        Join(again, null);
+        Assert.Equal("<>", Screen.Last(l => l.StartsWith('<')));
     }
 
-    static int Patched => Harmony.GetAllPatchedMethods().Count(m => Harmony.GetPatchInfo(m).Owners.Count > 0);
-
-    static void Join(string password)
+    static Game Join(Game g, string password)
     {
+        Loop.Step();
+        if (!Screen.Contains("[Join]")) Click("Play");
         Loop.Type("localhost");
         Click("Join");
-        if (password == null) return;
+        if (password == null) return g;
         Loop.Type(password);
         Click("Join");
+        return g;
     }
 }

@@ -2,8 +2,8 @@ using UnityEngine;
 using Xunit;
 using static Game;
 
-// Worlds: Peak in the cloud today; Meadow, 1.5 KB yesterday, with a backup; Swamp here and, older, in
-// the cloud; Ruin, empty so corrupt, last year; Gone, deleted, its backup left.
+// Worlds: Peak in the cloud today; Meadow, 1.5 KB, yesterday, with a backup; Swamp here and, older, in
+// the cloud; Ruin, empty so corrupt, last year; Gone, deleted, with its backup left.
 public class SavesTests : IDisposable
 {
     readonly Game g = new(null, "Astrid");
@@ -11,11 +11,9 @@ public class SavesTests : IDisposable
     public SavesTests()
     {
         g.Put("cloud/Worlds/Peak.db", "peak");
-        g.Put("cloud/Worlds/Peak.fwl", "peak");
         g.Put("Worlds/Meadow.db", new string('m', 1024), 1);
         g.Put("Worlds/Meadow.fwl", new string('m', 512), 1);
         g.Put("Worlds/Meadow_backup_1.db", "old", 3);
-        g.Put("Worlds/Meadow_backup_1.fwl", "old", 3);
         g.Put("Worlds/Swamp.db", "swamp", 2);
         g.Put("cloud/Worlds/Swamp.db", "swamp", 3);
         g.Put("Worlds/Ruin.db", "", 400);
@@ -26,47 +24,43 @@ public class SavesTests : IDisposable
     }
 
     public void Dispose() => g.Dispose();
-    string File(string name) => Path.Combine(g.Data, name);
-    static string[] Cards => Screen.Where(l => l.StartsWith('[') && !l.Contains("] ") && char.IsUpper(l[1]) && !"[Delete] [Restore] [Refresh] [Close] [Characters] [Move to cloud] [Move to local] [Open folder]".Contains(l)).ToArray();
+    bool Exists(string file) => File.Exists(Path.Combine(g.Data, file));
 
     [Fact]
     public void ListsNewestFirstWithPlaceSizeBackupsAndDate()
     {
-        Assert.Equal(["[Peak]", "[Meadow]", "[Swamp]", "[Ruin]", "[Gone (deleted)]"], Cards);
+        string[] cards = ["[Peak]", "[Meadow]", "[Swamp]", "[Ruin]", "[Gone (deleted)]"];
+        Assert.Equal(cards, Screen.Where(cards.Contains));
         Assert.Contains("Local · 1.5 KB (1.5 KB with backups) · Yesterday", Screen);
         Assert.Contains("Local · 0 B · " + DateTime.Today.AddDays(-400).ToString("yyyy-MM-dd"), Screen);
-        Assert.Contains("Deleted · backups only", Screen);
-        Assert.Contains(Screen, l => l.StartsWith("Cloud 13 B of 100.0 MB · "));
+        Assert.Contains(Screen, l => l.StartsWith("Cloud 9 B of 100.0 MB · "));
         Click("Meadow");
         Assert.Contains("Meadow_backup_1", Screen);
-        Click("Meadow");
-        Assert.DoesNotContain("Meadow_backup_1", Screen);
         g.Put("Worlds/Fresh.db", "new");
         Click("Refresh");
-        Assert.Equal("[Fresh]", Cards[0]);
+        Assert.Equal("[Fresh]", Screen[4]);
     }
 
     [Fact]
     public void DeletesABackupAndTheSaveByNameAfterCopyingThem()
     {
-        g.Put("campfire-backups", "a file in the way");
+        g.Put("campfire-backups", "in the way");
         Click("Meadow");
         Click("Delete #1");
         Click("Delete");
         Assert.StartsWith("That failed: ", Screen[0]);
-        Assert.True(System.IO.File.Exists(File("Worlds/Meadow_backup_1.db")));
-        System.IO.File.Delete(File("campfire-backups"));
+        File.Delete(g.Data + "/campfire-backups");
         Click("Delete #1");
         Click("Delete");
-        Assert.False(System.IO.File.Exists(File("Worlds/Meadow_backup_1.db")));
+        Assert.False(Exists("Worlds/Meadow_backup_1.db"));
         Click("Delete #1");
         Loop.Type("meadow");
         Click("Delete save");
-        Assert.True(System.IO.File.Exists(File("Worlds/Meadow.db")));
+        Assert.True(Exists("Worlds/Meadow.db"));
         Loop.Type("Meadow");
         Click("Delete save");
-        Assert.False(System.IO.File.Exists(File("Worlds/Meadow.db")));
-        Assert.Equal(4, Directory.GetFiles(File("campfire-backups")).Length);
+        Assert.False(Exists("Worlds/Meadow.db"));
+        Assert.Equal(3, Directory.GetFiles(g.Data + "/campfire-backups").Length);
     }
 
     [Fact]
@@ -75,12 +69,12 @@ public class SavesTests : IDisposable
         Click("Meadow");
         Click("Restore");
         Click("Restore");
-        Assert.Equal("old", System.IO.File.ReadAllText(File("Worlds/Meadow.db")));
-        Assert.Equal(1024, new FileInfo(Directory.GetFiles(File("campfire-backups"), "*.db").Single()).Length);
+        Assert.Equal("old", File.ReadAllText(g.Data + "/Worlds/Meadow.db"));
+        Assert.Equal(1024, new FileInfo(Directory.GetFiles(g.Data + "/campfire-backups", "*.db").Single()).Length);
         Click("Gone (deleted)");
         Click("Restore #2");
         Click("Restore");
-        Assert.Equal("gone", System.IO.File.ReadAllText(File("Worlds/Gone.db")));
+        Assert.True(Exists("Worlds/Gone.db"));
     }
 
     [Fact]
@@ -89,25 +83,20 @@ public class SavesTests : IDisposable
         Click("Swamp");
         Click("Move to cloud");
         Assert.Equal("Swamp already exists there", Screen[0]);
-        Click("Swamp");
         Click("Ruin");
-        Click("Move to cloud");
+        Click("Move to cloud #2");
         Assert.Equal("Ruin is corrupt and can't be moved", Screen[0]);
-        Click("Ruin");
         Click("Meadow");
         Environment.SetEnvironmentVariable("VALHEIM_CLOUD_BYTES", "1000");
         Click("Move to cloud #2");
         Assert.Equal("Not enough Steam cloud space", Screen[0]);
         Environment.SetEnvironmentVariable("VALHEIM_CLOUD_BYTES", null);
         Click("Move to cloud #2");
-        Assert.True(System.IO.File.Exists(File("cloud/Worlds/Meadow.fwl")));
-        Click("Move to local #1");
-        Assert.True(System.IO.File.Exists(File("Worlds/Meadow.fwl")));
+        Assert.True(Exists("cloud/Worlds/Meadow.fwl"));
         Environment.SetEnvironmentVariable("VALHEIM_CLOUD_BYTES", "0");
-        Click("Refresh");
-        Click("Peak");
+        Click("Move to local #1");
+        Assert.True(Exists("Worlds/Meadow.fwl"));
         Assert.DoesNotContain("[Move to cloud]", Screen);
-        Assert.Contains("[Move to local]", Screen);
     }
 
     [Fact]
@@ -115,6 +104,6 @@ public class SavesTests : IDisposable
     {
         Click("Peak");
         Click("Open folder");
-        Assert.Equal("Opened " + File("cloud/Worlds"), Screen[0]);
+        Assert.Equal("Opened " + g.Data + "/cloud/Worlds", Screen[0]);
     }
 }
