@@ -28,11 +28,11 @@ internal static class CampfireUi
 
         internal Window(Transform parent, string name, float w, float h, Action onClose)
         {
-            var box = Box(parent, name, C("raised"), C("line2"), 12);
-            (Root, _close, BodyW, BodyH) = (At(box.rectTransform, 0.5f, 0.5f, 0, 0, w, h).gameObject, onClose, w - 48, h - 124);
-            _title = Text(box.transform, "", "title", 24, White, 24, 18, BodyW, 34, TextAlignmentOptions.Left);
-            Body = Place(Node(box.transform, "body"), 24, 64, BodyW, BodyH);
-            _row = Place(Node(box.transform, "buttons"), 24, h - 52, BodyW, 34);
+            var box = At(Box(parent, name, C("raised"), C("line2"), 12).rectTransform, 0.5f, 0.5f, 0, 0, w, h);
+            (Root, _close, BodyW, BodyH) = (box.gameObject, onClose, w - 48, h - 124);
+            _title = Text(box, "", "title", 24, White, 24, 18, BodyW, 34, TextAlignmentOptions.Left);
+            Body = Place(Node(box, "body"), 24, 64, BodyW, BodyH);
+            _row = Place(Node(box, "buttons"), 24, h - 52, BodyW, 34);
         }
 
         internal bool Shown => Root != null && Root.activeSelf;
@@ -102,7 +102,12 @@ internal static class CampfireUi
         return img;
     }
 
-    internal static void On(Image img, Action onClick) => img.gameObject.AddComponent<Button>().onClick.AddListener(() => onClick());
+    internal static Button On(Image img, Action onClick)
+    {
+        var button = img.gameObject.AddComponent<Button>();
+        button.onClick.AddListener(() => onClick());
+        return button;
+    }
 
     internal static TextMeshProUGUI Text(Transform parent, string text, string font, float size, Color color, float x, float y, float w, float h, TextAlignmentOptions align)
     {
@@ -128,8 +133,7 @@ internal static class CampfireUi
     static void Btn(Transform parent, string label, float x, float y, float w, float h, Action onClick, bool on, float size, Color fill)
     {
         var img = Box(parent, label, fill, LineSoft, 6);
-        On(img, onClick);
-        img.GetComponent<Button>().interactable = on;
+        On(img, onClick).interactable = on;
         Text(Place(img.rectTransform, x, y, w, h), label, "lore", size, White, 0, 0, w, h, TextAlignmentOptions.Center);
     }
 
@@ -143,8 +147,8 @@ internal static class CampfireUi
     // (label, onClick, interactable) buttons from x, or leftwards from x + w when right is set.
     internal static void Acts(RectTransform row, float x, float w, bool right, params (string, Action, bool)[] acts)
     {
-        for (int i = 0; i < acts.Length; i++)
-            Secondary(row, acts[i].Item1, right ? x + w - (i + 1) * 128 + 8 : x + i * 128, 0, 120, 34, acts[i].Item2, acts[i].Item3, 13);
+        foreach (var ((label, onClick, on), i) in acts.Select((a, i) => (a, i)))
+            Secondary(row, label, right ? x + w - (i + 1) * 128 + 8 : x + i * 128, 0, 120, 34, onClick, on, 13);
     }
 }
 

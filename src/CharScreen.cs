@@ -41,8 +41,7 @@ internal static class CharScreen
             string file = list[i].GetFilename();
             var card = Box(_main, file, C("raised"), file == _sel ? C("line2") : LineSoft, 10);
             Place(card.rectTransform, 40, 40 + i * 64, 360, 56);
-            On(card, () => { _sel = file; Show(); });
-            card.GetComponent<UnityEngine.UI.Button>().interactable = file != _sel;
+            On(card, () => { _sel = file; Show(); }).interactable = file != _sel;
             Text(card.transform, list[i].GetName(), "title", 19, White, 14, 0, 220, 56, TextAlignmentOptions.Left);
             Secondary(card.transform, "Up", 246, 13, 50, 30, () => Move(idx, -1), i > 0, 12);
             Secondary(card.transform, "Down", 300, 13, 50, 30, () => Move(idx, 1), i < list.Count - 1, 12);
@@ -147,7 +146,7 @@ internal static class Party
         _placed.Clear();
     }
 
-    // Where the character stands, or Valheim's character spot when it is not at the fire.
+    // Valheim's character spot stands in for one who is not at the fire.
     internal static Vector3 Where(string file) =>
         file != null && _placed.TryGetValue(file, out var g) ? g.transform.position : FejdStartup.instance.m_characterSpot.position;
 }
@@ -170,7 +169,7 @@ internal static class Fejd
 // Over Valheim's own new-character panel; Valheim checks the name and makes the character.
 internal static class NewCharView
 {
-    static CampfireUi.Window _win;
+    static Window _win;
 
     internal static bool Visible => _win != null && _win.Shown;
 

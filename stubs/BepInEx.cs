@@ -1,5 +1,5 @@
-// Stand-in for BepInEx: plugin attributes, BaseUnityPlugin with its config file and logger, a
-// chainloader, and HarmonyX's UnpatchSelf over the real Harmony.
+// Stand-in for BepInEx: plugin attributes, BaseUnityPlugin with its config and logger, a chainloader,
+// and HarmonyX's UnpatchSelf over the real Harmony.
 using System.Globalization;
 using System.Reflection;
 using BepInEx.Configuration;
@@ -23,7 +23,6 @@ namespace BepInEx
 
     public static class Chainloader
     {
-        // Adds the plugin classes to one object that outlives scene changes.
         public static GameObject Load(params Assembly[] plugins)
         {
             var manager = new GameObject("BepInEx");
@@ -55,7 +54,7 @@ namespace BepInEx.Configuration
         }
     }
 
-    // An .ini file: each setting under its section, its description and default above it.
+    // Each setting under its section, its description and default above it.
     public class ConfigFile(string path)
     {
         static readonly FileIniDataParser ini = new() { Parser = { Configuration = { CommentString = "#" } } };
@@ -74,7 +73,12 @@ namespace BepInEx.Configuration
 
         public void Reload()
         {
-            if (File.Exists(path)) data = ini.ReadFile(path);
+            // Only the values are taken, so keys missing from the file keep theirs.
+            foreach (var section in File.Exists(path) ? ini.ReadFile(path).Sections : [])
+            {
+                data.Sections.AddSection(section.SectionName);
+                foreach (var key in section.Keys) data[section.SectionName][key.KeyName] = key.Value;
+            }
         }
 
         internal void Save()

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine; nothing is drawn. Loop is the player loop, input device and renderer.
+// Stand-in for the Unity engine; nothing is drawn. Loop is the player loop, the input device and the renderer.
+using System.Collections;
 using System.Collections.Concurrent;
 using System.Reflection;
 using TMPro;
@@ -12,7 +13,7 @@ public class Object
     internal bool dead;
     public static bool operator ==(Object a, Object b) => a is null || a.dead ? b is null || b.dead : ReferenceEquals(a, b);
     public static bool operator !=(Object a, Object b) => !(a == b);
-    public static void Destroy(Object o) { if (o != null) o.Kill(); } // at once
+    public static void Destroy(Object o) { if (o != null) o.Kill(); }
     public static void DontDestroyOnLoad(GameObject o) => o.keep = true;
     internal virtual void Kill() => dead = true;
 }
@@ -34,10 +35,9 @@ public class GameObject : Object
         (c as MonoBehaviour)?.Call("Awake");
         return c;
     }
-    public T GetComponent<T>() => parts.OfType<T>().FirstOrDefault();
     internal override void Kill()
     {
-        transform.children.ToList().ForEach(c => c.gameObject.Kill());
+        foreach (Transform c in transform) c.gameObject.Kill();
         transform.SetParent(null);
         Roots.Remove(this);
         parts.ForEach(c => c.Kill());
@@ -49,16 +49,15 @@ public class Component : Object
 {
     public GameObject gameObject { get; internal set; }
     public Transform transform => gameObject.transform;
-    public T GetComponent<T>() => gameObject.GetComponent<T>();
     internal override void Kill() { (this as MonoBehaviour)?.Call("OnDestroy"); base.Kill(); }
 }
 
-public class Transform : Component, System.Collections.IEnumerable
+public class Transform : Component, IEnumerable
 {
     internal readonly List<Transform> children = new();
     Transform _parent;
     public Vector3 position, localEulerAngles, forward = new(0, 0, 1), right = new(1, 0, 0); // nothing turns
-    public System.Collections.IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
+    public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
     internal Transform Root() { GameObject.Roots.Add(gameObject); return this; }
     public void SetParent(Transform p, bool worldPositionStays = true)
     {
@@ -90,7 +89,7 @@ public record struct Vector3(float x, float y, float z)
 public record struct Color(float r, float g, float b, float a = 1);
 public enum KeyCode { R, LeftControl, RightControl }
 
-public static class Input // Loop.Press holds keys down for one frame
+public static class Input
 {
     internal static readonly HashSet<KeyCode> held = new();
     public static bool GetKey(KeyCode k) => held.Contains(k);
@@ -105,9 +104,9 @@ public static class Application
     public static void OpenURL(string url) => Console.WriteLine("open " + url);
 }
 
-public static class PlayerPrefs // DATA/prefs.txt, a key=value line each
+public static class PlayerPrefs // in DATA/prefs.txt
 {
-    static string Path => System.IO.Path.Combine(Application.persistentDataPath, "prefs.txt");
+    static string Path => Application.persistentDataPath + "/prefs.txt";
     static Dictionary<string, string> Read() => File.Exists(Path) ? File.ReadAllLines(Path).Select(l => l.Split('=', 2)).ToDictionary(p => p[0], p => p[1]) : new();
     public static string GetString(string key, string defaultValue) => Read().GetValueOrDefault(key, defaultValue);
     public static void SetString(string key, string value) => File.WriteAllLines(Path, Read().Where(p => p.Key != key).Select(p => p.Key + "=" + p.Value).Append(key + "=" + value));
@@ -124,9 +123,9 @@ public static class Loop
 {
     sealed class MainThread : SynchronizationContext // background completions come back here, as in Unity
     {
-        internal readonly BlockingCollection<(SendOrPostCallback d, object s)> queue = new();
+        internal readonly BlockingCollection<(SendOrPostCallback, object)> queue = new();
         internal int pending;
-        public override void Post(SendOrPostCallback d, object s) => queue.Add((d, s));
+        public override void Post(SendOrPostCallback d, object state) => queue.Add((d, state));
         public override void OperationStarted() => Interlocked.Increment(ref pending);
         public override void OperationCompleted() => Interlocked.Decrement(ref pending);
     }
@@ -137,17 +136,17 @@ public static class Loop
     {
         SynchronizationContext.SetSynchronizationContext(main);
         input?.Invoke();
-        for (Frame(); Volatile.Read(ref main.pending) > 0 || main.queue.Count > 0; Frame())
+        for (Frame(); main.pending > 0 || main.queue.Count > 0; Frame())
         {
-            var (d, s) = main.queue.Take();
-            d(s);
+            var (d, state) = main.queue.Take();
+            d(state);
         }
     }
 
     static void Frame()
     {
-        foreach (var m in All<MonoBehaviour>())
-            try { if (!m.dead) m.Call("Update"); } catch (Exception e) { Console.Error.WriteLine(e.InnerException); }
+        foreach (var m in All<MonoBehaviour>().Where(m => !m.dead))
+            try { m.Call("Update"); } catch (Exception e) { Console.Error.WriteLine(e.InnerException); }
         Time.unscaledTime += 1 / 60f;
         Input.held.Clear();
         foreach (var op in SceneManager.loading.ToList()) // a scene loads in eight frames; then all but the kept objects go
@@ -176,10 +175,9 @@ public static class Loop
     // The topmost button with this label, or the n-th printed for "label #n".
     public static bool Click(string label)
     {
-        int at = label.LastIndexOf(" #"), n = 0;
-        if (at > 0 && int.TryParse(label[(at + 2)..], out n)) label = label[..at];
-        var hits = All<Button>().Where(b => b.interactable && Label(b).text == label).ToList();
-        var hit = n > 0 ? hits.ElementAtOrDefault(n - 1) : hits.LastOrDefault();
+        var n = label.Split(" #");
+        var hits = All<Button>().Where(b => b.interactable && Label(b).text == n[0]).ToList();
+        var hit = n.Length > 1 ? hits.ElementAtOrDefault(int.Parse(n[1]) - 1) : hits.LastOrDefault();
         hit?.onClick.calls();
         return hit is not null;
     }

@@ -1,22 +1,23 @@
-// Stand-in for Unity's UI, TextMeshPro and scene loading.
+// Stand-in for Unity's UI, TextMeshPro, resources and scene loading.
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.UI;
-
-namespace UnityEngine.SceneManagement
-{
-    public static class SceneManager
-    {
-        internal static readonly List<AsyncOperation> loading = new();
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public static AsyncOperation LoadSceneAsync(string sceneName) { loading.Add(new()); return loading[^1]; }
-    }
-}
 
 namespace UnityEngine
 {
     public static class Resources
     {
         public static T Load<T>(string path) where T : Object => null; // the stand-in ships no assets
+    }
+}
+
+namespace UnityEngine.SceneManagement
+{
+    public static class SceneManager
+    {
+        internal static readonly List<AsyncOperation> loading = new();
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static AsyncOperation LoadSceneAsync(string sceneName) { loading.Add(new()); return loading[^1]; }
     }
 }
 

@@ -25,10 +25,11 @@ public class FejdStartup : MonoBehaviour
         SaveSystem.ForceRefreshCache();
         m_characterSpot.position = new(0, 0, 5);
         m_menuTitle = Label(transform, "VALHEIM").gameObject;
+        // The plugin's screens stand over the other panels, so only these have buttons.
         m_selectCharacterPanel = Panel(("Start", OnCharacterStart), ("New", OnNewCharacter));
-        m_newCharacterName = Field(m_newCharacterPanel = Panel(("Create", OnNewCharacterDone), ("Cancel", OnNewCharacterCancel)));
+        m_newCharacterName = Field(m_newCharacterPanel = Panel(("Create", OnNewCharacterDone)));
         m_serverAddress = Field(m_startGamePanel = Panel(("Start world", () => LoadWorld("In the world")), ("Join", OnJoin)));
-        m_passwordInput = Field(m_passwordDialog = Panel(("OK", OnPasswordEnter), ("Cancel", OnPasswordCancel)));
+        m_passwordInput = Field(m_passwordDialog = Panel());
         m_message = Label(transform, "");
         ShowCharacterSelection();
     }
@@ -52,7 +53,7 @@ public class FejdStartup : MonoBehaviour
         if (name.Length < 3 || !name.All(char.IsLetter) || File.Exists(file)) return;
         Directory.CreateDirectory(Path.GetDirectoryName(file));
         File.WriteAllText(file, name);
-        (m_message.text, m_newCharacterName.text) = ("", "");
+        m_message.text = m_newCharacterName.text = "";
         SaveSystem.ForceRefreshCache();
         ShowCharacterSelection();
     }
@@ -73,7 +74,6 @@ public class FejdStartup : MonoBehaviour
 
     public void OnPasswordCancel() => m_passwordDialog.SetActive(false);
 
-    // The character's model: its name where it stands.
     public GameObject MakePreview(PlayerProfile profile, Vector3 at)
     {
         var name = Label(null, profile.GetName(), typeof(TextMeshPro));
@@ -124,8 +124,8 @@ public static class FileHelpers
     public enum FileSource { Local, Steam }
     public static bool CloudStorageSupportedAndEnabled => GetTotalCloudCapacity() > 0;
     public static ulong GetTotalCloudCapacity() => ulong.TryParse(Environment.GetEnvironmentVariable("VALHEIM_CLOUD_BYTES"), out var c) ? c : 100 << 20;
-    public static ulong GetTotalCloudUsage() => Enum.GetValues<SaveDataType>().SelectMany(SaveSystem.GetSavesByType).SelectMany(s => s.AllFiles)
-        .Where(f => FileSourceHelper.IsCloud(f.m_source)).Aggregate(0UL, (sum, f) => sum + f.Size);
+    public static ulong GetTotalCloudUsage() => SaveSystem.Sum(Enum.GetValues<SaveDataType>().SelectMany(SaveSystem.GetSavesByType)
+        .SelectMany(s => s.AllFiles).Where(f => FileSourceHelper.IsCloud(f.m_source)));
 }
 
 public static class FileSourceHelper
@@ -134,7 +134,6 @@ public static class FileSourceHelper
     public static bool IsNotCloud(FileSource source) => !IsCloud(source);
 }
 
-// A world's .db and .fwl, or a character's .fch.
 public record SaveFile(FileSource m_source, string[] AllPaths)
 {
     public string Name => Path.GetFileNameWithoutExtension(AllPaths[0]);
@@ -149,7 +148,7 @@ public record SaveWithBackups(string Name, SaveFile PrimaryFile, SaveFile[] Back
 {
     public bool IsDeleted => PrimaryFile == null;
     public IEnumerable<SaveFile> AllFiles => BackupFiles.Append(PrimaryFile).OfType<SaveFile>();
-    public ulong SizeWithBackups => AllFiles.Aggregate(0UL, (sum, f) => sum + f.Size);
+    public ulong SizeWithBackups => SaveSystem.Sum(AllFiles);
 }
 
 // Saves in DATA/Worlds and DATA/Characters; DATA/cloud holds the same folders for the Steam cloud.
@@ -158,6 +157,7 @@ public static class SaveSystem
     public enum RestoreBackupResult { Success, Failed }
     static Dictionary<SaveDataType, SaveWithBackups[]> s_cache;
 
+    internal static ulong Sum(IEnumerable<SaveFile> files) => files.Aggregate(0UL, (sum, f) => sum + f.Size);
     internal static string Dir(string kind, FileSource source) => Path.Combine(Application.persistentDataPath, FileSourceHelper.IsCloud(source) ? "cloud" : "", kind);
     public static void ForceRefreshCache() => s_cache = Enum.GetValues<SaveDataType>().ToDictionary(t => t, Scan);
     public static IEnumerable<SaveWithBackups> GetSavesByType(SaveDataType type) => s_cache[type];
@@ -177,7 +177,6 @@ public static class SaveSystem
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static void Delete(SaveFile file) => Array.ForEach(file.AllPaths, File.Delete);
 
-    // The backup's files become the save's own, where the backup is.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static RestoreBackupResult RestoreBackup(SaveFile backup)
     {

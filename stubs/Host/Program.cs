@@ -1,31 +1,42 @@
-// Stand-in for the game's process with BepInEx in it, its screen and its input device: builds
-// Valheim's main menu on DATA_FOLDER, loads the plugin as BepInEx does once the menu is built, then
-// reads one command a line and prints the screen as text after each.
+// Stand-in for the game's process with BepInEx, its screen and its input: builds Valheim's menu on
+// DATA_FOLDER, then loads the plugin; reads a command a line and prints the screen after each.
 using System.Reflection;
 using BepInEx;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
-Application.persistentDataPath = Path.GetFullPath(args[0]);
-new GameObject("menu").AddComponent<FejdStartup>();
-Loop.Step();
-var bepinex = Chainloader.Load(Assembly.Load("Campfire"));
-Loop.Step();
-Print();
-for (string line; (line = Console.ReadLine()) != null;)
+Console.WriteLine(Host.Start(args[0]));
+for (string line = ""; line != "quit" && (line = Console.ReadLine()) != null;) Console.WriteLine(Host.Do(line));
+
+public static class Host
 {
-    string[] cmd = line.Trim().Split(' ', 2);
-    string arg = cmd.Length > 1 ? cmd[1] : "";
-    switch (cmd[0])
-    {
-        case "click": Loop.Step(() => { if (!Loop.Click(arg)) Console.WriteLine("no button " + arg); }); break;
-        case "type": Loop.Step(() => Loop.Type(arg)); break;
-        case "press": Loop.Step(() => Loop.Press(arg.Split('+').Select(Key).ToArray())); break;
-        case "frames": for (int i = int.Parse(arg); i > 0; i--) Loop.Step(); break;
-        case "quit": UnityEngine.Object.Destroy(bepinex); Loop.Step(); Print(); return;
-        default: Console.WriteLine("commands: click LABEL [#n], type TEXT, press ctrl+r, frames N, quit"); continue;
-    }
-    Print();
-}
+    static GameObject _bepinex;
 
-static KeyCode Key(string key) => key == "ctrl" ? KeyCode.LeftControl : Enum.Parse<KeyCode>(key, true);
-static void Print() => Console.WriteLine("----\n" + string.Join("\n", Loop.Screen()) + "\n----");
+    public static string Start(string data)
+    {
+        UnityEngine.Object.Destroy(_bepinex); // what an earlier start left goes
+        for (var last = SceneManager.LoadSceneAsync(""); !last.isDone;) Loop.Step();
+        Application.persistentDataPath = Path.GetFullPath(data);
+        new GameObject("menu").AddComponent<FejdStartup>();
+        Loop.Step();
+        _bepinex = Chainloader.Load(Assembly.Load("Campfire"));
+        return Do("frames 1");
+    }
+
+    // click LABEL [#n], type TEXT, press ctrl+r, frames N, quit.
+    public static string Do(string line)
+    {
+        var (cmd, arg) = (line.Split(' ')[0], line[(line.IndexOf(' ') + 1)..]);
+        if (cmd == "quit") UnityEngine.Object.Destroy(_bepinex);
+        string said = "";
+        Loop.Step(cmd switch
+        {
+            "click" => () => said = Loop.Click(arg) ? "" : "no button " + arg + "\n",
+            "type" => () => Loop.Type(arg),
+            "press" => () => Loop.Press(arg.Split('+').Select(k => k == "ctrl" ? KeyCode.LeftControl : Enum.Parse<KeyCode>(k, true)).ToArray()),
+            _ => null,
+        });
+        for (int i = cmd == "frames" ? int.Parse(arg) : 1; i > 1; i--) Loop.Step();
+        return said + "----\n" + string.Join("\n", Loop.Screen()) + "\n----";
+    }
+}
