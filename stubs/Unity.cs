@@ -149,14 +149,18 @@ public static class Loop
 	static IEnumerable<T> Walk<T>(GameObject g) => g.activeSelf ? g.parts.OfType<T>().Concat(g.transform.children.SelectMany(c => Walk<T>(c.gameObject))) : [];
 	static TMP_Text Label(Button b) => Walk<TMP_Text>(b.gameObject).First();
 
-	public static List<string> Screen() => All<Component>().Select(c => c switch
+	public static List<string> Screen()
 	{
-		Button b => "[" + Label(b).text + "]" + (b.interactable ? "" : " (off)"),
-		TMP_InputField f => "<" + f.text + ">",
-		TextMeshPro w => $"{w.text} @ {w.transform.position.x:0.0},{w.transform.position.z:0.0}",
-		TMP_Text t when !All<Button>().Select(Label).Contains(t) => t.text,
-		_ => "",
-	}).Where(l => l != "").ToList();
+		var labels = All<Button>().Select(Label).ToHashSet();
+		return All<Component>().Select(c => c switch
+		{
+			Button b => "[" + Label(b).text + "]" + (b.interactable ? "" : " (off)"),
+			TMP_InputField f => "<" + f.text + ">",
+			TextMeshPro w => $"{w.text} @ {w.transform.position.x:0.0},{w.transform.position.z:0.0}",
+			TMP_Text t when !labels.Contains(t) => t.text,
+			_ => "",
+		}).Where(l => l != "").ToList();
+	}
 
 	public static bool Click(string label)
 	{
