@@ -28,7 +28,7 @@ internal static class SaveBackup
 	static void Copy(SaveFile file)
 	{
 		string dir = Directory.CreateDirectory(Path.Combine(DataDir, "campfire-backups")).FullName;
-		string stamp = DateTime.Now.ToString("yyyyMMdd-HHmmss-fff", CultureInfo.InvariantCulture);
+		string stamp = DateTime.Now.ToString("yyyyMMdd-HHmmss-fffffff", CultureInfo.InvariantCulture);
 		foreach (string path in file.AllPaths) File.Copy(path, Path.Combine(dir, stamp + "_" + Path.GetFileName(path)));
 	}
 }
