@@ -111,9 +111,9 @@ public static class Loop
 {
 	sealed class MainThread : SynchronizationContext // background completions run here, as in Unity
 	{
-		internal readonly BlockingCollection<(SendOrPostCallback, object)> queue = new();
+		internal readonly BlockingCollection<Action> queue = new();
 		internal int pending;
-		public override void Post(SendOrPostCallback d, object state) => queue.Add((d, state));
+		public override void Post(SendOrPostCallback d, object state) => queue.Add(() => d(state));
 		public override void OperationStarted() => Interlocked.Increment(ref pending);
 		public override void OperationCompleted() => Interlocked.Decrement(ref pending);
 	}
@@ -123,11 +123,8 @@ public static class Loop
 	{
 		SynchronizationContext.SetSynchronizationContext(main);
 		input?.Invoke();
-		for (Frame(); main.pending > 0 || main.queue.Count > 0; Frame())
-		{
-			var (d, state) = main.queue.Take();
-			d(state);
-		}
+		for (Frame(); main.pending > 0 || main.queue.Count > 0;)
+			if (main.queue.TryTake(out var next, 9)) { next(); Frame(); }
 	}
 
 	static void Frame()
