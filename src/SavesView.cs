@@ -172,7 +172,7 @@ internal static class SavesView
                 {
                     SaveFile f = save.PrimaryFile;
                     var row = CampfireUi.Place(CampfireUi.Node(card.transform, "acts"), 12, by + 4, w - 24, 34);
-                    var acts = new System.Collections.Generic.List<(string, Action, bool)>();
+                    var acts = new List<(string, Action, bool)>();
                     // Delete and Move record -1 so Delete asks by name and MoveSource is told this
                     // is the primary file, not a backup.
                     if (CanMove(f)) acts.Add((MoveLabel(f), () => { Pick(save, -1); Move(f); }, !_busy));
