@@ -74,12 +74,12 @@ public class Plugin : BaseUnityPlugin
     {
         _harmony?.UnpatchSelf();
         bool showedSelect = CharScreen.Visible || NewCharView.Visible;
-        bool city = NewCharView.Visible
+        bool newCharacter = NewCharView.Visible
             || (FejdStartup.instance != null && FejdStartup.instance.m_newCharacterPanel.activeSelf);
         NewCharView.Hide();
         // The new-character panel is cancelled through Valheim so it returns to its own select
         // state instead of staying half open.
-        if (city && FejdStartup.instance != null)
+        if (newCharacter && FejdStartup.instance != null)
             FejdStartup.instance.OnNewCharacterCancel();
         CharScreen.Unload();
         PasswordPrompt.Unload();
